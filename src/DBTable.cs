@@ -432,7 +432,7 @@ namespace CyneZo
         }
 
         // where: without the word 'where'
-        public int GetMax(string fieldForMax, string where)
+        public int GetMax(string fieldForMax, string where = "")
         {
             int result = 0;
             try

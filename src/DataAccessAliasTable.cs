@@ -26,13 +26,14 @@ namespace CyneZo
 
         /// <summary>
         /// Returns null, not an empty list, when nothing matches, so callers must check for null
-        /// before iterating. Each call reuses the shared QueryHelper.
+        /// before iterating. Each call starts a new QueryHelper, so it queries only its own condition.
         /// </summary>
         public IEnumerable<AliasTable> MatchValue(string queryField, string filter)
         {
             IList<AliasTable> result = new List<AliasTable>();
             try
             {
+                QueryHelper = new SQLStatementBuilder();
                 QueryHelper.SelectAll(_TableName + "_Alias");
                 QueryHelper.AddEqualCondition(queryField, filter);
                 using (DataSet rs = VNDataStore.ExecuteQuery(QueryHelper.ToString()))

@@ -30,8 +30,10 @@ namespace CyneZo
         public IEnumerable<IChoiceValue> GetAll()
         {
             List<IChoiceValue> result = new List<IChoiceValue>();
-            // WhereConditions is never applied, so all rows of the table are returned.
+            // A fresh query each call, filtered by WhereConditions when it is set.
+            QueryHelper = new SQLStatementBuilder();
             QueryHelper.SelectAll(_tableName);
+            QueryHelper.AndToAllWhere(WhereConditions);
             MqUtilsNET.MqEventLog.LogInformation("DataAccesChoiceTable.GetAll sql:" + QueryHelper.ToString());
             using (DataSet ds = VNDataStore.ExecuteQuery(QueryHelper.ToString()))
             {

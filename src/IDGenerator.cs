@@ -154,9 +154,9 @@ namespace CyneZo
           {
             sqlStmnt = new SQLStatementBuilder();
             sqlStmnt.Start_Update(strIDTable);
-            // This update has no WHERE clause, so it sets the counter column on every row of the
-            // table.
+            // Only the row the caller's where picked is moved on.
             sqlStmnt.AddUpdateSet(strIDField, newID + NEXT_ID_INCREMENT);
+            if (sqlWhere != null) sqlStmnt.AndToAllWhere(sqlWhere.WhereCondition);
             dsSource.ExecuteScalar(sqlStmnt);
           }
           else

@@ -94,7 +94,7 @@ namespace CyneZo
 			get
 			{
 				// An empty string means not yet fetched; the first read asks the wrapped store and
-				// caches the result.
+				// caches the result until Init clears it.
 				if (_connStr == "") { _connStr = _oMQDataStore.ConnectionString(); }
 				return _connStr;
 			}
@@ -185,7 +185,8 @@ namespace CyneZo
 				}
 				// TestConnection reads ProviderType from the store just initialised, so it must
 				// follow Initialize. On failure the store is re-initialised at AltLocation without
-				// retesting, and the alternate string settings are kept.
+				// retesting, the alternate string settings are kept, and the connection string that
+				// the test cached is cleared so that later queries go to AltLocation.
 				if (TestConnection() == false)
 				{
 					_oMQDataStore.Initialize(dsInfo.Name, // Careful change to name,
@@ -194,6 +195,7 @@ namespace CyneZo
 						(cenProviderType)dsInfo.Provider,
 						dsInfo.Username,
 						dsInfo.Password);
+					_connStr = "";
 				}
 			}
 			catch (Exception ex)

@@ -1,0 +1,1 @@
+INSERT [dbo].[tblNextObjectID] ([nNewQueryID]) VALUES (1)

@@ -1,0 +1,172 @@
+// Part of the System.Data.OleDb stand-in (SQL Server through OLE DB, not to be had here): a SQLite
+// table's definition, read from its CREATE TABLE text, and the rebuild that SQLite documents for
+// the changes its ALTER TABLE cannot make (new table, copy the rows, drop the old, rename,
+// recreate its indexes).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using Microsoft.Data.Sqlite;
+
+namespace System.Data.OleDb
+{
+    internal class SqliteTableDef
+    {
+        private const string IDENT = @"(\[(?:[^\]]|\]\])*\]|""(?:[^""]|"""")*""|`[^`]*`|[^\s(),]+)";
+        private const string REBUILD_TABLE = "__cynezo_rebuild";
+
+        public string Name { get; private set; }
+        public List<string> Columns { get; } = new List<string>();
+        public List<string> Constraints { get; } = new List<string>();
+
+        /// <summary>The table's definition, or null when there is no such table.</summary>
+        public static SqliteTableDef Load(SqliteConnection conn, string table)
+        {
+            using (SqliteCommand cmd = conn.CreateCommand())
+            {
+                cmd.CommandText = "SELECT name, sql FROM sqlite_master WHERE type = 'table' AND name = $name COLLATE NOCASE";
+                cmd.Parameters.AddWithValue("$name", table);
+                using (SqliteDataReader reader = cmd.ExecuteReader())
+                {
+                    if (!reader.Read()) return null;
+                    return Parse(reader.GetString(0), reader.GetString(1));
+                }
+            }
+        }
+
+        public static SqliteTableDef Parse(string name, string createSql)
+        {
+            SqliteTableDef def = new SqliteTableDef { Name = name };
+            int open = createSql.IndexOf('(');
+            int close = createSql.LastIndexOf(')');
+            foreach (string item in SplitTopLevel(createSql.Substring(open + 1, close - open - 1), ','))
+            {
+                if (item.Trim() == "") continue;
+                if (Regex.IsMatch(item, @"^\s*(CONSTRAINT|PRIMARY|UNIQUE|CHECK|FOREIGN)\b", RegexOptions.IgnoreCase)) def.Constraints.Add(item.Trim());
+                else def.Columns.Add(item.Trim());
+            }
+            return def;
+        }
+
+        /// <summary>Splits text at each separator that is outside parentheses, quotes and brackets.</summary>
+        public static List<string> SplitTopLevel(string text, char separator)
+        {
+            List<string> parts = new List<string>();
+            StringBuilder current = new StringBuilder();
+            int depth = 0;
+            char quote = '\0';
+            foreach (char c in text)
+            {
+                if (quote != '\0')
+                {
+                    if (c == quote) quote = '\0';
+                }
+                else if (c == '\'' || c == '"' || c == '`') quote = c;
+                else if (c == '[') quote = ']';
+                else if (c == '(') depth++;
+                else if (c == ')') depth--;
+                else if (c == separator && depth == 0)
+                {
+                    parts.Add(current.ToString());
+                    current.Clear();
+                    continue;
+                }
+                current.Append(c);
+            }
+            parts.Add(current.ToString());
+            return parts;
+        }
+
+        public static string Unquote(string name)
+        {
+            name = name.Trim();
+            if (name.Length >= 2 && name[0] == '[' && name[name.Length - 1] == ']') return name.Substring(1, name.Length - 2).Replace("]]", "]");
+            if (name.Length >= 2 && (name[0] == '"' || name[0] == '`') && name[name.Length - 1] == name[0]) return name.Substring(1, name.Length - 2).Replace("\"\"", "\"");
+            return name;
+        }
+
+        /// <summary>The name a column definition starts with.</summary>
+        public static string ItemName(string item)
+        {
+            return Unquote(Regex.Match(item, @"^\s*" + IDENT).Groups[1].Value);
+        }
+
+        /// <summary>
+        /// The name of a table constraint as SQL Server reports it: the CONSTRAINT name, or PK_table
+        /// for an unnamed primary key; null otherwise.
+        /// </summary>
+        public string ConstraintName(string constraint)
+        {
+            Match m = Regex.Match(constraint, @"^\s*CONSTRAINT\s*" + IDENT, RegexOptions.IgnoreCase);
+            if (m.Success) return Unquote(m.Groups[1].Value);
+            return IsPrimaryKey(constraint) ? "PK_" + Name : null;
+        }
+
+        public static bool IsPrimaryKey(string constraint)
+        {
+            return Regex.IsMatch(constraint, @"\bPRIMARY\s+KEY\b", RegexOptions.IgnoreCase);
+        }
+
+        /// <summary>The columns a PRIMARY KEY or UNIQUE constraint lists.</summary>
+        public static List<string> ConstraintColumns(string constraint)
+        {
+            Match m = Regex.Match(constraint, @"\b(?:KEY|UNIQUE)\s*\((.*)\)", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            if (!m.Success) return new List<string>();
+            return SplitTopLevel(m.Groups[1].Value, ',').Select(ItemName).ToList();
+        }
+
+        public int FindColumn(string column)
+        {
+            return Columns.FindIndex(c => ItemName(c).Equals(column, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>Rebuilds the table under this definition, keeping the rows of the columns that stay.</summary>
+        public void Save(SqliteConnection conn)
+        {
+            List<string> indexSql = Query(conn, "SELECT sql FROM sqlite_master WHERE type = 'index' AND tbl_name = $name COLLATE NOCASE AND sql IS NOT NULL", Name);
+            List<string> oldColumns = Query(conn, "SELECT name FROM pragma_table_info($name)", Name);
+            Exec(conn, "PRAGMA legacy_alter_table = ON");
+            try
+            {
+                Exec(conn, "CREATE TABLE [" + REBUILD_TABLE + "] (\n  " + string.Join(",\n  ", Columns.Concat(Constraints)) + "\n)");
+                List<string> kept = Query(conn, "SELECT name FROM pragma_table_info($name)", REBUILD_TABLE)
+                    .Where(c => oldColumns.Contains(c, StringComparer.OrdinalIgnoreCase))
+                    .Select(c => "[" + c.Replace("]", "]]") + "]").ToList();
+                string bracketed = "[" + Name.Replace("]", "]]") + "]";
+                Exec(conn, "INSERT INTO [" + REBUILD_TABLE + "] (" + string.Join(", ", kept) + ") SELECT " + string.Join(", ", kept) + " FROM " + bracketed);
+                Exec(conn, "DROP TABLE " + bracketed);
+                Exec(conn, "ALTER TABLE [" + REBUILD_TABLE + "] RENAME TO " + bracketed);
+                foreach (string sql in indexSql) Exec(conn, sql);
+            }
+            finally
+            {
+                Exec(conn, "PRAGMA legacy_alter_table = OFF");
+            }
+        }
+
+        private static void Exec(SqliteConnection conn, string sql)
+        {
+            using (SqliteCommand cmd = conn.CreateCommand())
+            {
+                cmd.CommandText = sql;
+                cmd.ExecuteNonQuery();
+            }
+        }
+
+        private static List<string> Query(SqliteConnection conn, string sql, string name)
+        {
+            List<string> values = new List<string>();
+            using (SqliteCommand cmd = conn.CreateCommand())
+            {
+                cmd.CommandText = sql;
+                cmd.Parameters.AddWithValue("$name", name);
+                using (SqliteDataReader reader = cmd.ExecuteReader())
+                {
+                    while (reader.Read()) values.Add(reader.GetString(0));
+                }
+            }
+            return values;
+        }
+    }
+}
