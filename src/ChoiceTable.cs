@@ -189,8 +189,12 @@ namespace CyneZo
             }
         }
 
-        public string IDField { get; set; }
-        public string NameField { get; set; }
+        /// <summary>
+        /// The key and name columns start as nID and tName, as Load sets them, so a table made by
+        /// CreateAndRegister sorts its choices by name too.
+        /// </summary>
+        public string IDField { get; set; } = FLD_ID;
+        public string NameField { get; set; } = FLD_NAME;
         public string Where { get; set; }
 
         /// <summary>

@@ -38,7 +38,8 @@ namespace CyneZo.Tests
         [Fact]
         public void CreatesRegistersAndListsAChoiceTable()
         {
-            var colours = Colours();
+            var def = new ChoiceTableDef { SourceTableName = "tblColours", DefaultChoices = new[] { "Red", "Green", "Blue" } };
+            var colours = ChoiceTable.CreateAndRegister(def, _stores);
             Assert.Equal(new[] { "Blue", "Green", "Red" }, colours.GetChoices(0).Select(c => c.Name));
             Assert.Equal(4, colours.AddChoiceToDB("Yellow"));
             Assert.Equal("Yellow", colours.GetName(4));
