@@ -57,7 +57,6 @@ namespace System.Data.OleDb
                     using (SqliteDataReader reader = cmd.ExecuteReader())
                     {
                         if (reader.FieldCount > 0 && onResultSet != null) onResultSet(reader);
-                        while (reader.NextResult()) { }
                         if (reader.RecordsAffected > 0) changed += reader.RecordsAffected;
                     }
                 }

@@ -45,8 +45,8 @@ namespace System.Data.OleDb
             foreach (string table in Tables)
             {
                 string name = table.Substring(0, table.IndexOf(' '));
-                Exec(db, "DROP TABLE IF EXISTS temp." + name);
-                Exec(db, "CREATE TEMP TABLE " + table);
+                SqliteTableDef.Exec(db, "DROP TABLE IF EXISTS temp." + name);
+                SqliteTableDef.Exec(db, "CREATE TEMP TABLE " + table);
             }
             foreach (var type in TypeIDs) Insert(db, "sys_types", type.Value, type.Key);
             if (Directory.Exists(conn.ServerFolder))
@@ -58,7 +58,7 @@ namespace System.Data.OleDb
             }
 
             conn.ObjectIds.Clear();
-            List<object[]> objects = Rows(db, "SELECT type, name, sql FROM main.sqlite_master WHERE type IN ('table', 'view') AND name NOT LIKE 'sqlite!_%' ESCAPE '!' ORDER BY rowid");
+            List<object[]> objects = SqliteTableDef.Rows(db, "SELECT type, name, sql FROM main.sqlite_master WHERE type IN ('table', 'view') AND name NOT LIKE 'sqlite!_%' ESCAPE '!' ORDER BY rowid");
             long objectID = 0;
             foreach (object[] obj in objects)
             {
@@ -70,7 +70,7 @@ namespace System.Data.OleDb
                 Insert(db, "sys_objects", objectID, name, isTable ? "U " : "V ");
                 Insert(db, isTable ? "sys_tables" : "sys_views", objectID, name);
                 SqliteTableDef def = isTable ? SqliteTableDef.Parse(name, (string)obj[2]) : null;
-                foreach (object[] col in Rows(db, "SELECT cid, name, type, \"notnull\" FROM pragma_table_info($p0)", name))
+                foreach (object[] col in SqliteTableDef.Rows(db, "SELECT cid, name, type, \"notnull\" FROM pragma_table_info($p0)", name))
                 {
                     AddColumn(db, conn.DatabaseName, objectID, name, def, col);
                 }
@@ -126,11 +126,11 @@ namespace System.Data.OleDb
         private static void AddIndexes(SqliteConnection db, long objectID, SqliteTableDef def)
         {
             long nextID = 2;
-            foreach (object[] index in Rows(db, "SELECT name, \"unique\", origin FROM pragma_index_list($p0)", def.Name))
+            foreach (object[] index in SqliteTableDef.Rows(db, "SELECT name, \"unique\", origin FROM pragma_index_list($p0)", def.Name))
             {
                 string name = (string)index[0];
                 string origin = (string)index[2];
-                List<object[]> columns = Rows(db, "SELECT cid, name FROM pragma_index_info($p0) ORDER BY seqno", name);
+                List<object[]> columns = SqliteTableDef.Rows(db, "SELECT cid, name FROM pragma_index_info($p0) ORDER BY seqno", name);
                 long indexID = origin == "pk" ? 1 : nextID++;
                 if (origin != "c")
                 {
@@ -144,15 +144,6 @@ namespace System.Data.OleDb
             }
         }
 
-        private static void Exec(SqliteConnection db, string sql)
-        {
-            using (SqliteCommand cmd = db.CreateCommand())
-            {
-                cmd.CommandText = sql;
-                cmd.ExecuteNonQuery();
-            }
-        }
-
         private static void Insert(SqliteConnection db, string table, params object[] values)
         {
             using (SqliteCommand cmd = db.CreateCommand())
@@ -161,26 +152,6 @@ namespace System.Data.OleDb
                 for (int i = 0; i < values.Length; i++) cmd.Parameters.AddWithValue("$p" + i, values[i] ?? DBNull.Value);
                 cmd.ExecuteNonQuery();
             }
-        }
-
-        private static List<object[]> Rows(SqliteConnection db, string sql, params object[] values)
-        {
-            List<object[]> rows = new List<object[]>();
-            using (SqliteCommand cmd = db.CreateCommand())
-            {
-                cmd.CommandText = sql;
-                for (int i = 0; i < values.Length; i++) cmd.Parameters.AddWithValue("$p" + i, values[i]);
-                using (SqliteDataReader reader = cmd.ExecuteReader())
-                {
-                    while (reader.Read())
-                    {
-                        object[] row = new object[reader.FieldCount];
-                        reader.GetValues(row);
-                        rows.Add(row);
-                    }
-                }
-            }
-            return rows;
         }
     }
 }

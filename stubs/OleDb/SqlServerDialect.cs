@@ -164,11 +164,7 @@ namespace System.Data.OleDb
             using (SqliteConnection created = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = path, Pooling = false }.ToString()))
             {
                 created.Open();
-                using (SqliteCommand cmd = created.CreateCommand())
-                {
-                    cmd.CommandText = "PRAGMA user_version = 1";
-                    cmd.ExecuteNonQuery();
-                }
+                SqliteTableDef.Exec(created, "PRAGMA user_version = 1");
             }
         }
 
@@ -192,15 +188,9 @@ namespace System.Data.OleDb
                 def.Save(conn.Sqlite);
                 return;
             }
-            using (SqliteCommand cmd = conn.Sqlite.CreateCommand())
-            {
-                cmd.CommandText = "SELECT COUNT(*) FROM sqlite_master WHERE type = 'index' AND name = $name COLLATE NOCASE AND tbl_name = $table COLLATE NOCASE";
-                cmd.Parameters.AddWithValue("$name", name);
-                cmd.Parameters.AddWithValue("$table", table);
-                if ((long)cmd.ExecuteScalar() == 0) throw new InvalidOperationException("'" + name + "' is not a constraint.");
-                cmd.CommandText = "DROP INDEX " + Bracket(name);
-                cmd.ExecuteNonQuery();
-            }
+            string sql = "SELECT COUNT(*) FROM sqlite_master WHERE type = 'index' AND name = $p0 COLLATE NOCASE AND tbl_name = $p1 COLLATE NOCASE";
+            if ((long)SqliteTableDef.Rows(conn.Sqlite, sql, name, table)[0][0] == 0) throw new InvalidOperationException("'" + name + "' is not a constraint.");
+            SqliteTableDef.Exec(conn.Sqlite, "DROP INDEX " + Bracket(name));
         }
     }
 }

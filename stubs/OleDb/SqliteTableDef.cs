@@ -23,16 +23,8 @@ namespace System.Data.OleDb
         /// <summary>The table's definition, or null when there is no such table.</summary>
         public static SqliteTableDef Load(SqliteConnection conn, string table)
         {
-            using (SqliteCommand cmd = conn.CreateCommand())
-            {
-                cmd.CommandText = "SELECT name, sql FROM sqlite_master WHERE type = 'table' AND name = $name COLLATE NOCASE";
-                cmd.Parameters.AddWithValue("$name", table);
-                using (SqliteDataReader reader = cmd.ExecuteReader())
-                {
-                    if (!reader.Read()) return null;
-                    return Parse(reader.GetString(0), reader.GetString(1));
-                }
-            }
+            List<object[]> rows = Rows(conn, "SELECT name, sql FROM sqlite_master WHERE type = 'table' AND name = $p0 COLLATE NOCASE", table);
+            return rows.Count == 0 ? null : Parse((string)rows[0][0], (string)rows[0][1]);
         }
 
         public static SqliteTableDef Parse(string name, string createSql)
@@ -124,13 +116,13 @@ namespace System.Data.OleDb
         /// <summary>Rebuilds the table under this definition, keeping the rows of the columns that stay.</summary>
         public void Save(SqliteConnection conn)
         {
-            List<string> indexSql = Query(conn, "SELECT sql FROM sqlite_master WHERE type = 'index' AND tbl_name = $name COLLATE NOCASE AND sql IS NOT NULL", Name);
-            List<string> oldColumns = Query(conn, "SELECT name FROM pragma_table_info($name)", Name);
+            List<string> indexSql = Strings(conn, "SELECT sql FROM sqlite_master WHERE type = 'index' AND tbl_name = $p0 COLLATE NOCASE AND sql IS NOT NULL", Name);
+            List<string> oldColumns = Strings(conn, "SELECT name FROM pragma_table_info($p0)", Name);
             Exec(conn, "PRAGMA legacy_alter_table = ON");
             try
             {
                 Exec(conn, "CREATE TABLE [" + REBUILD_TABLE + "] (\n  " + string.Join(",\n  ", Columns.Concat(Constraints)) + "\n)");
-                List<string> kept = Query(conn, "SELECT name FROM pragma_table_info($name)", REBUILD_TABLE)
+                List<string> kept = Strings(conn, "SELECT name FROM pragma_table_info($p0)", REBUILD_TABLE)
                     .Where(c => oldColumns.Contains(c, StringComparer.OrdinalIgnoreCase))
                     .Select(c => "[" + c.Replace("]", "]]") + "]").ToList();
                 string bracketed = "[" + Name.Replace("]", "]]") + "]";
@@ -145,7 +137,12 @@ namespace System.Data.OleDb
             }
         }
 
-        private static void Exec(SqliteConnection conn, string sql)
+        private static List<string> Strings(SqliteConnection conn, string sql, string name)
+        {
+            return Rows(conn, sql, name).Select(r => (string)r[0]).ToList();
+        }
+
+        internal static void Exec(SqliteConnection conn, string sql)
         {
             using (SqliteCommand cmd = conn.CreateCommand())
             {
@@ -154,19 +151,25 @@ namespace System.Data.OleDb
             }
         }
 
-        private static List<string> Query(SqliteConnection conn, string sql, string name)
+        /// <summary>The rows of a query whose values are bound as $p0, $p1 and so on.</summary>
+        internal static List<object[]> Rows(SqliteConnection conn, string sql, params object[] values)
         {
-            List<string> values = new List<string>();
+            List<object[]> rows = new List<object[]>();
             using (SqliteCommand cmd = conn.CreateCommand())
             {
                 cmd.CommandText = sql;
-                cmd.Parameters.AddWithValue("$name", name);
+                for (int i = 0; i < values.Length; i++) cmd.Parameters.AddWithValue("$p" + i, values[i] ?? DBNull.Value);
                 using (SqliteDataReader reader = cmd.ExecuteReader())
                 {
-                    while (reader.Read()) values.Add(reader.GetString(0));
+                    while (reader.Read())
+                    {
+                        object[] row = new object[reader.FieldCount];
+                        reader.GetValues(row);
+                        rows.Add(row);
+                    }
                 }
             }
-            return values;
+            return rows;
         }
     }
 }
