@@ -6,7 +6,8 @@ using MqUtilsNET;
 namespace CyneZo
 {
     /// <summary>
-    /// Loads every value of one choice table as ChoiceValue objects holding only ID and name.
+    /// Loads the values of one choice table, filtered by WhereConditions when it is set, as
+    /// ChoiceValue objects holding only ID and name.
     /// </summary>
     public class DataAccessChoiceTable
     {
