@@ -63,8 +63,8 @@ namespace System.Data.OleDb
             {
                 string target = literalValue(int.Parse(m2.Groups[1].Value));
                 int dot = target.IndexOf('.');
-                string sql = "ALTER TABLE " + Bracket(SqliteTableDef.Unquote(target.Substring(0, dot))) + " RENAME COLUMN " +
-                    Bracket(SqliteTableDef.Unquote(target.Substring(dot + 1))) + " TO " + Bracket(literalValue(int.Parse(m2.Groups[2].Value)));
+                string sql = "ALTER TABLE " + SqliteTableDef.Bracket(SqliteTableDef.Unquote(target.Substring(0, dot))) + " RENAME COLUMN " +
+                    SqliteTableDef.Bracket(SqliteTableDef.Unquote(target.Substring(dot + 1))) + " TO " + SqliteTableDef.Bracket(literalValue(int.Parse(m2.Groups[2].Value)));
                 return new Statement { Sql = sql };
             }
             if ((m2 = Regex.Match(s, @"^DROP\s+INDEX\s+" + IDENT + @"\s*\.\s*" + IDENT + @"\s*$", IC)).Success)
@@ -84,7 +84,7 @@ namespace System.Data.OleDb
             if ((m2 = Regex.Match(s, @"^ALTER\s+TABLE\s+" + IDENT + @"\s+ALTER\s+COLUMN\s+" + IDENT + @"\s+(.*)$", IC)).Success)
             {
                 string table = SqliteTableDef.Unquote(m2.Groups[1].Value), column = SqliteTableDef.Unquote(m2.Groups[2].Value);
-                string definition = Bracket(column) + " " + unmask(RewriteTypes(m2.Groups[3].Value));
+                string definition = SqliteTableDef.Bracket(column) + " " + unmask(RewriteTypes(m2.Groups[3].Value));
                 return new Statement { Native = conn => ChangeTable(conn, table, def =>
                 {
                     int i = def.FindColumn(column);
@@ -152,11 +152,6 @@ namespace System.Data.OleDb
             return -1;
         }
 
-        private static string Bracket(string name)
-        {
-            return "[" + name.Replace("]", "]]") + "]";
-        }
-
         private static void CreateDatabase(OleDbConnection conn, string name)
         {
             string path = Path.Combine(conn.ServerFolder, name + ".db");
@@ -168,10 +163,16 @@ namespace System.Data.OleDb
             }
         }
 
-        private static void ChangeTable(OleDbConnection conn, string table, Action<SqliteTableDef> change)
+        private static SqliteTableDef LoadTable(OleDbConnection conn, string table)
         {
             SqliteTableDef def = SqliteTableDef.Load(conn.Sqlite, table);
             if (def == null) throw new InvalidOperationException("Cannot find the object \"" + table + "\".");
+            return def;
+        }
+
+        private static void ChangeTable(OleDbConnection conn, string table, Action<SqliteTableDef> change)
+        {
+            SqliteTableDef def = LoadTable(conn, table);
             change(def);
             def.Save(conn.Sqlite);
         }
@@ -179,8 +180,7 @@ namespace System.Data.OleDb
         /// <summary>Drops a primary-key or unique constraint; a unique index of that name is dropped as SQL Server's constraint would be.</summary>
         private static void DropConstraint(OleDbConnection conn, string table, string name)
         {
-            SqliteTableDef def = SqliteTableDef.Load(conn.Sqlite, table);
-            if (def == null) throw new InvalidOperationException("Cannot find the object \"" + table + "\".");
+            SqliteTableDef def = LoadTable(conn, table);
             int i = def.Constraints.FindIndex(c => name.Equals(def.ConstraintName(c), StringComparison.OrdinalIgnoreCase));
             if (i >= 0)
             {
@@ -190,7 +190,7 @@ namespace System.Data.OleDb
             }
             string sql = "SELECT COUNT(*) FROM sqlite_master WHERE type = 'index' AND name = $p0 COLLATE NOCASE AND tbl_name = $p1 COLLATE NOCASE";
             if ((long)SqliteTableDef.Rows(conn.Sqlite, sql, name, table)[0][0] == 0) throw new InvalidOperationException("'" + name + "' is not a constraint.");
-            SqliteTableDef.Exec(conn.Sqlite, "DROP INDEX " + Bracket(name));
+            SqliteTableDef.Exec(conn.Sqlite, "DROP INDEX " + SqliteTableDef.Bracket(name));
         }
     }
 }

@@ -70,6 +70,11 @@ namespace System.Data.OleDb
             return parts;
         }
 
+        public static string Bracket(string name)
+        {
+            return "[" + name.Replace("]", "]]") + "]";
+        }
+
         public static string Unquote(string name)
         {
             name = name.Trim();
@@ -124,8 +129,8 @@ namespace System.Data.OleDb
                 Exec(conn, "CREATE TABLE [" + REBUILD_TABLE + "] (\n  " + string.Join(",\n  ", Columns.Concat(Constraints)) + "\n)");
                 List<string> kept = Strings(conn, "SELECT name FROM pragma_table_info($p0)", REBUILD_TABLE)
                     .Where(c => oldColumns.Contains(c, StringComparer.OrdinalIgnoreCase))
-                    .Select(c => "[" + c.Replace("]", "]]") + "]").ToList();
-                string bracketed = "[" + Name.Replace("]", "]]") + "]";
+                    .Select(Bracket).ToList();
+                string bracketed = Bracket(Name);
                 Exec(conn, "INSERT INTO [" + REBUILD_TABLE + "] (" + string.Join(", ", kept) + ") SELECT " + string.Join(", ", kept) + " FROM " + bracketed);
                 Exec(conn, "DROP TABLE " + bracketed);
                 Exec(conn, "ALTER TABLE [" + REBUILD_TABLE + "] RENAME TO " + bracketed);
