@@ -170,15 +170,15 @@ namespace CyneZo
                     }
 
                     // Load resets IDField, NameField and Where to their defaults. The field's
-                    // overrides therefore have to be applied after Load, and an empty override
+                    // overrides therefore have to be applied after Load, and an empty or null override
                     // keeps the default.
                     if (this.SourceTableName != "")
                     {
-                        if (fld.ChoiceTable_IDField != "")
+                        if (!string.IsNullOrEmpty(fld.ChoiceTable_IDField))
                             IDField = fld.ChoiceTable_IDField;
-                        if (fld.ChoiceTable_NameField != "")
+                        if (!string.IsNullOrEmpty(fld.ChoiceTable_NameField))
                             NameField = fld.ChoiceTable_NameField;
-                        if (fld.ChoiceTable_Where != "")
+                        if (!string.IsNullOrEmpty(fld.ChoiceTable_Where))
                             Where = fld.ChoiceTable_Where;
                     }
                 }

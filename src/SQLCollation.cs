@@ -183,11 +183,11 @@ namespace CyneZo
                             }
                             else
                             {
-                                // max_length is in bytes, and it is halved here on the basis that
-                                // the types are two bytes per character. For example, 100 gives
-                                // (50). A single-byte type such as varchar(100) would also give
-                                // (50).
-                                fieldType += "(" + fieldSize / 2 + ")";
+                                // max_length is in bytes, and only nchar and nvarchar take two
+                                // bytes per character. For example, nvarchar 100 gives (50) and
+                                // varchar 100 gives (100).
+                                if (fieldType == "nchar" || fieldType == "nvarchar") fieldSize /= 2;
+                                fieldType += "(" + fieldSize + ")";
                             }
                             field.FieldDataType = fieldType;
 

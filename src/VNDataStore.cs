@@ -426,7 +426,7 @@ namespace CyneZo
 
 		public string DatabaseName 
 		{ 
-			get { return _oMQDataStore.DataStoreName; }
+			get { return DataStoreName; }
 		}
 
 		public string Server

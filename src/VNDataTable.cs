@@ -180,10 +180,11 @@ namespace CyneZo
                         TableComparisonResults comparisonOfCurrentSearch;
                         CompareAndRemoveUnchanged(fileToSearchIn, rowIDsToSearch, uniqueField, excludeColumns, out comparisonOfCurrentSearch);
                         comparisonResultsOfSearches.ChangedCount += comparisonOfCurrentSearch.ChangedCount;
-                        // The list is replaced rather than merged. Rows that were found are
-                        // deleted in one pass, so a later file sees fewer remaining rows. The IDs
-                        // reported are those not found in the last file searched.
+                        // The list is replaced rather than merged, and the next file is searched
+                        // only for the IDs this one did not find. The IDs reported are those not
+                        // found in the last file searched.
                         comparisonResultsOfSearches.IDsNotFound = comparisonOfCurrentSearch.IDsNotFound; //take the last instance, Each time it will be shorter
+                        rowIDsToSearch = comparisonOfCurrentSearch.IDsNotFound;
                         if (comparisonOfCurrentSearch.IDsNotFound.Count == 0)
                         {
                             MqEventLog.LogInformation("VNDataTable.SearchRowsInFiles, \nExiting search after file: " + fileToSearchIn + " because all the rows were found ");

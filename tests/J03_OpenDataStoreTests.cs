@@ -91,6 +91,8 @@ namespace CyneZo.Tests
         {
             var ds = new VNDataStore("Provider=SQLOLEDB;Data Source=" + _server.Folder + ";Initial Catalog=" + TestServer.DEF_DB, TestServer.DEF_DB);
             Assert.Equal(1, ds.ExecuteScalar("SELECT COUNT(*) FROM [tblNextObjectID]"));
+            Assert.Equal(TestServer.DEF_DB, ds.DatabaseName);
+            Assert.Equal("BINARY", ds.Collation());
 
             var wrapped = new VNDataStore(TestServer.Store(_server.Folder, "NoSuchDB", VNDataStore.DataStoreType.cenUsers));
             Assert.Null(wrapped.ExecuteScalar("SELECT 1"));

@@ -138,6 +138,10 @@ namespace CyneZo.Tests
             var sla = new ChoiceTable(new Field(_stores) { ChoiceTable = "tblSLA", ChoiceTable_DSType = VNDataStore.DataStoreType.cenDef, ChoiceTable_IDField = "", ChoiceTable_NameField = "", ChoiceTable_Where = "" }, _stores);
             Assert.Equal(ChoiceTable.Type.Short_Dynamic_1Col, sla.ListType);
             Assert.Null(new ChoiceTable(new Field(_stores) { ChoiceTable = "tblNone", ChoiceTable_DSType = VNDataStore.DataStoreType.cenDef }, _stores).SourceTableName);
+
+            var unset = new Field(_stores);
+            unset.SetChoiceTable(new ChoiceTableDef { SourceTableName = "tblColours" });
+            Assert.Equal(new[] { "Blue", "Green", "Red" }, new ChoiceTable(unset, _stores).GetChoices(0).Select(c => c.Name));
         }
 
         [Fact]

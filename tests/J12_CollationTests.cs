@@ -15,7 +15,7 @@ namespace CyneZo.Tests
         {
             File.Copy(Path.Combine(_server.Folder, TestServer.DEF_DB + ".db"), Path.Combine(_server.Folder, "Other.db"));
             _ds = _server.Def();
-            _ds.ExecuteNonQuery("CREATE TABLE [tblPeople] ([nID] INT NOT NULL, [tCode] NVARCHAR (10) COLLATE NOCASE NOT NULL, [tNote] NVARCHAR(MAX) COLLATE NOCASE NULL, " +
+            _ds.ExecuteNonQuery("CREATE TABLE [tblPeople] ([nID] INT NOT NULL, [tCode] NVARCHAR (10) COLLATE NOCASE NOT NULL, [tNote] NVARCHAR(MAX) COLLATE NOCASE NULL, [tRef] VARCHAR(100) COLLATE NOCASE NULL, " +
                 "CONSTRAINT [PK_tblPeople] PRIMARY KEY ([nID])); CREATE INDEX IX_Code ON [tblPeople](tCode); " +
                 "INSERT [tblPeople] ([nID], [tCode], [tNote]) VALUES (1, 'ab', 'note')");
             _other = new VNDataStore(TestServer.Store(_server.Folder, "Other", VNDataStore.DataStoreType.cenUsers));
@@ -44,7 +44,7 @@ namespace CyneZo.Tests
         [Fact]
         public void UpdateColumnsSetsTheDatabaseCollationAndKeepsTheRest()
         {
-            Assert.Equal(2, _ds.ExecuteScalar("SELECT COUNT(*) FROM sys.columns WHERE collation_name = 'NOCASE'"));
+            Assert.Equal(3, _ds.ExecuteScalar("SELECT COUNT(*) FROM sys.columns WHERE collation_name = 'NOCASE'"));
             var upperBefore = new SQLStatementBuilder();
             upperBefore.AddEqualCondition("tCode", "AB");
             Assert.True(_ds.GetTable("tblPeople").RecordExists(upperBefore));
@@ -56,6 +56,7 @@ namespace CyneZo.Tests
             DBTable people = _ds.GetTable("tblPeople");
             Assert.Equal(10, people.GetColumnSize("tCode"));
             Assert.Equal(-1, people.GetColumnSize("tNote"));
+            Assert.Equal(100, people.GetColumnSize("tRef"));
             Assert.True(people.IndexExists("IX_Code") && people.IndexExists("PK_tblPeople"));
             Assert.Equal("note", people.GetRecordValue(1, "nID", "tNote"));
             var upper = new SQLStatementBuilder();

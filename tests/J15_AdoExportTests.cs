@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
+using System.Linq;
 using Xunit;
 using static CyneZo.Tests.J14_DataTableTests;
 
@@ -90,6 +91,15 @@ namespace CyneZo.Tests
             Assert.Empty(current.Table.Rows);
             Assert.Empty(results.IDsNotFound);
             Assert.Equal(0, results.ChangedCount);
+
+            string newest = Save(People(new object[] { "1", "Ann", "" }, new object[] { "2", "New", "" }, new object[] { "7", "New", "" }), "newest.xml");
+            string oldest = Save(People(new object[] { "3", "Cy", "" }, new object[] { "7", "Old", "" }), "oldest.xml");
+            current = new VNDataTable(People(new object[] { "1", "Ann", "" }, new object[] { "2", "Bob", "" }, new object[] { "3", "Cy", "" }, new object[] { "6", "Di", "" }, new object[] { "7", "Ed", "" }));
+            results = new TableComparisonResults();
+            current.SearchRowsInFiles(new[] { newest, oldest }, new List<string> { "1", "2", "3", "6", "7" }, "ID", null, ref results);
+            Assert.Equal(2, results.ChangedCount);
+            Assert.Equal(new List<string> { "6" }, results.IDsNotFound);
+            Assert.Equal(new[] { "2", "6", "7" }, current.Table.Rows.Cast<DataRow>().Select(r => (string)r["ID"]));
         }
     }
 }
