@@ -141,6 +141,22 @@ namespace CyneZo.Tests
         }
 
         [Fact]
+        public void AppendedTextIsJoinedToTheStoredValue()
+        {
+            using (var server = new TestServer())
+            {
+                var ds = server.Def();
+                ds.ExecuteNonQuery("CREATE TABLE [tblPeople] ([nID] INT NOT NULL, [tName] NVARCHAR(50) NULL); INSERT [tblPeople] ([nID], [tName]) VALUES (3, N'Carol')");
+                var upd = new SQLStatementBuilder();
+                upd.Start_Update("tblPeople");
+                upd.AddUpdateSet_Append("tName", "Dr. ");
+                upd.AddEqualCondition("nID", 3);
+                ds.ExecuteNonQuery(upd.ToString());
+                Assert.Equal("Dr. Carol", ds.ExecuteScalar("SELECT [tName] FROM [tblPeople] WHERE [nID] = 3"));
+            }
+        }
+
+        [Fact]
         public void OrderGroupAndDuplicates()
         {
             var b = new SQLStatementBuilder();

@@ -73,6 +73,8 @@ namespace CyneZo.Tests
             Assert.Equal(50, colours.GetChoice(10).CustomID);
             Assert.Equal(11, colours.AddChoiceToDB("Eleven"));
             Assert.Equal(51, colours.GetChoice("Eleven").CustomID);
+            Assert.Equal(12, colours.AddChoiceToDB("Açaí Bowl"));
+            Assert.Equal(ChoiceTable.Take_Next_ID, colours.AddChoiceToDB("açaí bowl"));
             Assert.False(new ChoiceTable().AddChoiceToDB(new ChoiceValue { Name = "x" }));
         }
 

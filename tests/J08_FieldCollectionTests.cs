@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -113,6 +114,10 @@ namespace CyneZo.Tests
             Assert.Equal(new List<int> { 1, 5 }, fields.GetFieldIDsInTable("tblPeople", TableRelationshipType.RelationshipTypeMainTable, users, false));
             Assert.Equal(new List<int> { 1 }, fields.GetFieldIDsInTable("tblPeople", TableRelationshipType.RelationshipTypeMainTable, users, true));
             Assert.Equal("SELECT [nID] FROM [CenDef].dbo.[tblDtsFields] WHERE [nDestinationTabID] = 3", Sql.Norm(fields.GetQuery_FieldIDsInTab(3)));
+            Assert.Equal(new[] { 1, 5 }, _def.Execute_GetIDs(fields.GetQuery_FieldIDsInTab(3)));
+            File.WriteAllBytes(Path.Combine(_server.Folder, "Other.db"), new byte[0]);
+            var other = new VNDataStore(TestServer.Store(_server.Folder, "Other", VNDataStore.DataStoreType.cenUsers));
+            Assert.Equal(new[] { 9, 12 }, other.Execute_GetIDs(fields.GetQuery_FieldIDsInTab(4)));
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using MqUtilsNET;
 using Xunit;
 
 namespace CyneZo.Tests
@@ -15,9 +16,9 @@ namespace CyneZo.Tests
             Directory.CreateDirectory(_server.Folder + "/scripts/Second/Schema");
             Directory.CreateDirectory(_server.Folder + "/scripts/Second/Data");
             File.WriteAllText(_server.Folder + "/scripts/Second/DBInfo.ini", "; second database\n[DBInfo]\nName = Second\n");
-            File.WriteAllText(_server.Folder + "/scripts/Second/Schema/a.sql", "CREATE TABLE [dbo].[tblA] ([nID] [int] NOT NULL, [tName] [nvarchar] (20) NULL)");
+            File.WriteAllText(_server.Folder + "/scripts/Second/Schema/a.sql", "CREATE TABLE [dbo].[tblA] ([nID] [int] NOT NULL, [tName] [nvarchar] (20) NULL, [dOrdered] [datetime] NULL)");
             File.WriteAllText(_server.Folder + "/scripts/Second/Data/a.sql", "INSERT [dbo].[tblA] ([nID], [tName]) VALUES (1, N'one')\r\n" +
-                "INSERT [dbo].[tblA] ([nID], [tNope]) VALUES (2, N'two')\r\nINSERT [dbo].[tblA] ([nID], [tName]) VALUES (3, N'it''s')\r\n");
+                "INSERT [dbo].[tblA] ([nID], [tNope]) VALUES (2, N'two')\r\nINSERT [dbo].[tblA] ([nID], [tName], [dOrdered]) VALUES (3, N'it''s', CAST(N'2021-03-04T05:06:07.000' AS DateTime))\r\n");
         }
 
         public void Dispose()
@@ -46,6 +47,7 @@ namespace CyneZo.Tests
             VNDataStore second = Open("Second");
             Assert.Equal(new[] { 1, 3 }, second.Execute_GetIDs("SELECT [nID] FROM [tblA] ORDER BY [nID]"));
             Assert.Equal("it's", second.ExecuteScalar("SELECT [tName] FROM [tblA] WHERE [nID] = 3"));
+            Assert.Equal(new DateTime(2021, 3, 4, 5, 6, 7), second.ExecuteScalar("SELECT [dOrdered] FROM [tblA] WHERE [nID] = 3").IfNullDate());
 
             second.ExecuteNonQuery("DELETE FROM [tblA]");
             Assert.False(new VNDBScripter().CreateDBsFromFolder(_scripts, _server.Folder));

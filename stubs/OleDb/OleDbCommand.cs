@@ -42,13 +42,14 @@ namespace System.Data.OleDb
         internal int Run(Action<SqliteDataReader> onResultSet)
         {
             int changed = 0;
-            foreach (SqlServerDialect.Statement statement in SqlServerDialect.Translate(CommandText))
+            foreach (SqlServerDialect.Statement statement in SqlServerDialect.Translate(CommandText, Connection.DatabaseName))
             {
                 if (statement.Native != null)
                 {
                     statement.Native(Connection);
                     continue;
                 }
+                foreach (string database in statement.Databases) Connection.Attach(database);
                 if (statement.NeedsCatalog) SqlServerCatalog.Refresh(Connection);
                 using (SqliteCommand cmd = Connection.Sqlite.CreateCommand())
                 {

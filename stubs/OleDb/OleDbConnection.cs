@@ -74,6 +74,17 @@ namespace System.Data.OleDb
             _sqlite = new SqliteConnection(builder.ToString());
             _sqlite.Open();
             _sqlite.CreateFunction("OBJECT_ID", (string name) => ObjectId(name));
+            // SQLite's own upper() folds ASCII letters only; SQL Server's UPPER folds every letter.
+            _sqlite.CreateFunction("UPPER", (string text) => text == null ? null : text.ToUpperInvariant(), true);
+        }
+
+        /// <summary>Attaches another database of the server folder under its own name, once.</summary>
+        internal void Attach(string database)
+        {
+            if (SqliteTableDef.Rows(Sqlite, "SELECT 1 FROM pragma_database_list WHERE name = $p0 COLLATE NOCASE", database).Count > 0) return;
+            string path = Path.Combine(ServerFolder, database + ".db");
+            if (!File.Exists(path)) throw new InvalidOperationException("Database '" + database + "' does not exist.");
+            SqliteTableDef.Rows(Sqlite, "ATTACH DATABASE $p0 AS " + SqliteTableDef.Bracket(database), path);
         }
 
         /// <summary>OBJECT_ID('name') and OBJECT_ID(N'[dbo].[name]'): the catalog's ID, or NULL.</summary>

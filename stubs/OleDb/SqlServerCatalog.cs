@@ -70,7 +70,17 @@ namespace System.Data.OleDb
                 Insert(db, "sys_objects", objectID, name, isTable ? "U " : "V ");
                 Insert(db, isTable ? "sys_tables" : "sys_views", objectID, name);
                 SqliteTableDef def = isTable ? SqliteTableDef.Parse(name, (string)obj[2]) : null;
-                foreach (object[] col in SqliteTableDef.Rows(db, "SELECT cid, name, type, \"notnull\" FROM pragma_table_info($p0)", name))
+                List<object[]> columns;
+                try
+                {
+                    columns = SqliteTableDef.Rows(db, "SELECT cid, name, type, \"notnull\" FROM pragma_table_info($p0)", name);
+                }
+                catch (SqliteException) when (!isTable)
+                {
+                    // A view whose tables changed under it is still listed, as on SQL Server, without columns.
+                    columns = new List<object[]>();
+                }
+                foreach (object[] col in columns)
                 {
                     AddColumn(db, conn.DatabaseName, objectID, name, def, col);
                 }

@@ -1,8 +1,10 @@
 // Part of the System.Data.OleDb stand-in (SQL Server through OLE DB, not to be had here): turns the
 // T-SQL that the library writes into statements SQLite takes, and carries out itself the SQL Server
-// statements that SQLite has no form for. String literals' contents are left alone.
+// statements that SQLite has no form for. String literals' and bracketed names' contents are left
+// alone.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -22,32 +24,56 @@ namespace System.Data.OleDb
             public string Sql;
             public bool NeedsCatalog;
             public Action<OleDbConnection> Native;
+            /// <summary>Other databases of the server that the statement names, to be attached under their own names.</summary>
+            public List<string> Databases = new List<string>();
         }
 
-        public static List<Statement> Translate(string text)
+        /// <summary>currentDatabase is the connection's database: three-part names in it lose their prefix.</summary>
+        public static List<Statement> Translate(string text, string currentDatabase)
         {
             // String literals are masked while the text is rewritten, so nothing inside them changes.
+            // A bracketed name is matched first where it starts first, so a ' inside it is no literal.
             List<string> literals = new List<string>();
-            string masked = Regex.Replace(text, "'(?:[^']|'')*'", m =>
+            string masked = Regex.Replace(text, @"\[(?:[^\]]|\]\])*\]|'(?:[^']|'')*'", m =>
             {
+                if (m.Value[0] == '[') return m.Value;
                 literals.Add(m.Value);
                 return "\u0001" + (literals.Count - 1) + "\u0002";
             });
             List<Statement> statements = new List<Statement>();
             foreach (string part in SqliteTableDef.SplitTopLevel(masked, ';'))
             {
-                if (part.Trim() != "") statements.Add(TranslateOne(part.Trim(), literals));
+                if (part.Trim() != "") statements.Add(TranslateOne(part.Trim(), literals, currentDatabase));
             }
             return statements;
         }
 
-        private static Statement TranslateOne(string s, List<string> literals)
+        private static Statement TranslateOne(string s, List<string> literals, string currentDatabase)
         {
             s = Regex.Replace(s, @"\{\s*ts\s*(" + LITERAL + @")\s*\}", "$1", IC);
             s = Regex.Replace(s, @"(?<![\w\]])N(" + LITERAL + ")", "$1");
-            s = Regex.Replace(s, @"\[dbo\]\.", "", IC);
             Func<string, string> unmask = x => Regex.Replace(x, LITERAL, m => literals[int.Parse(m.Groups[1].Value)]);
             Func<int, string> literalValue = i => { string l = literals[i]; return l.Substring(1, l.Length - 2).Replace("''", "'"); };
+            // A date literal cast to datetime is stored as the library writes dates: yyyy-MM-dd HH:mm:ss[.fff].
+            s = Regex.Replace(s, @"\bCAST\s*\(\s*(" + LITERAL + @")\s+AS\s+DATETIME\s*\)", m =>
+            {
+                int i = int.Parse(m.Groups[2].Value);
+                literals[i] = "'" + DateTime.Parse(literalValue(i), CultureInfo.InvariantCulture).ToString("yyyy-MM-dd HH:mm:ss.FFF", CultureInfo.InvariantCulture) + "'";
+                return m.Groups[1].Value;
+            }, IC);
+            // A + beside a string literal joins text.
+            s = Regex.Replace(s, "(" + LITERAL + @")\s*\+", "$1 ||");
+            s = Regex.Replace(s, @"\+(\s*" + LITERAL + ")", "||$1");
+            // [db].dbo.[table]: the current database is SQLite's main one; another is attached by its name.
+            List<string> databases = new List<string>();
+            s = Regex.Replace(s, @"(?<![\w\]\.])" + IDENT + @"\s*\.\s*(?:dbo|\[dbo\])?\s*\.\s*(?=[\[\w])", m =>
+            {
+                string database = SqliteTableDef.Unquote(m.Groups[1].Value);
+                if (database.Equals(currentDatabase, StringComparison.OrdinalIgnoreCase)) return "";
+                databases.Add(database);
+                return SqliteTableDef.Bracket(database) + ".";
+            }, IC);
+            s = Regex.Replace(s, @"\[dbo\]\.", "", IC);
 
             Match m2;
             if ((m2 = Regex.Match(s, @"^CREATE\s+DATABASE\s+" + IDENT + @"\s*$", IC)).Success)
@@ -102,7 +128,7 @@ namespace System.Data.OleDb
             s = Regex.Replace(s, @"\bOFFSET\s+(\d+)\s+ROWS\s+FETCH\s+NEXT\s+(\d+)\s+ROWS\s+ONLY\b", "LIMIT $2 OFFSET $1", IC);
             s = RewriteTop(s);
             bool needsCatalog = Regex.IsMatch(s, @"\b(sys_\w+|INFORMATION_SCHEMA_\w+|OBJECT_ID\s*\()", IC);
-            return new Statement { Sql = unmask(s), NeedsCatalog = needsCatalog };
+            return new Statement { Sql = unmask(s), NeedsCatalog = needsCatalog, Databases = databases };
         }
 
         /// <summary>Column types as SQLite takes them: no brackets around a type name, (MAX) as (-1), no CLUSTERED.</summary>
