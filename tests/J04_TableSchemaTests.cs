@@ -26,10 +26,10 @@ namespace CyneZo.Tests
             _server.Dispose();
         }
 
-        private List<string> Names(string column)
+        private List<string> Names(string column, string table = "tblPeople")
         {
             var sql = new SQLStatementBuilder();
-            sql.Select(column, "tblPeople");
+            sql.Select(column, table);
             sql.Sort("nID");
             return _ds.ExecuteScalarList(sql).ToList();
         }
@@ -107,6 +107,28 @@ namespace CyneZo.Tests
             Assert.Equal(new[] { "A", "B" }, Names("tCode"));
             Assert.False(_people.FieldExists("AlterTempField"));
             Assert.False(_people.AlterFieldType("tNone", DataType.Text, 5));
+        }
+
+        [Fact]
+        public void ChangesTheColumnsThatAViewReads()
+        {
+            _ds.ExecuteNonQuery("CREATE TABLE [tblItems] ([nID] [int] NULL, [tName] NVARCHAR (20) NULL, [nQty] [int] NULL); CREATE TABLE [tblOther] ([nID] [int] NULL, [tCode] NVARCHAR (10) NULL); " +
+                "INSERT [tblItems] ([nID], [tName], [nQty]) VALUES (1, 'pen', 3); INSERT [tblItems] ([nID], [tName], [nQty]) VALUES (2, 'ink', 5)");
+            var views = new SQLViewMgr(_ds);
+            views.Create("vItems", "SELECT nID, tName, nQty FROM tblItems");
+            var items = _ds.GetTable("tblItems");
+            Assert.True(items.AlterFieldType("tName", DataType.Text, 60));
+            Assert.Equal(60, items.GetColumnSize("tName"));
+            Assert.Equal(new[] { "pen", "ink" }, Names("tName", "tblItems"));
+            Assert.Equal(new[] { "pen", "ink" }, Names("tName", "vItems"));
+
+            Assert.True(items.DeleteField("nQty"));
+            Assert.False(items.FieldExists("nQty"));
+            var other = _ds.GetTable("tblOther");
+            Assert.True(other.RenameField("tCode", "tCode2"));
+            Assert.True(other.FieldExists("tCode2"));
+            views.ReCreate("vItems", "SELECT nID, tName FROM tblItems");
+            Assert.Equal(new[] { "pen", "ink" }, Names("tName", "vItems"));
         }
 
         [Fact]

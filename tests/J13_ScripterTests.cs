@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using MqUtilsNET;
 using Xunit;
 
@@ -52,6 +54,25 @@ namespace CyneZo.Tests
             second.ExecuteNonQuery("DELETE FROM [tblA]");
             Assert.False(new VNDBScripter().CreateDBsFromFolder(_scripts, _server.Folder));
             Assert.Equal(0, second.ExecuteScalar("SELECT COUNT(*) FROM [tblA]"));
+        }
+
+        [Fact]
+        public void RunsASchemaScriptInSqlServersScriptedForm()
+        {
+            string parts = Path.Combine(_server.Folder, "parts", "Parts");
+            Directory.CreateDirectory(Path.Combine(parts, "Schema"));
+            Directory.CreateDirectory(Path.Combine(parts, "Data"));
+            File.WriteAllText(Path.Combine(parts, "DBInfo.ini"), "[DBInfo]\nName=Parts\n");
+            File.WriteAllText(Path.Combine(parts, "Data", "tblParts.sql"), "INSERT [dbo].[tblParts] ([nID], [tName]) VALUES (1, N'gear')\r\nINSERT [dbo].[tblParts] ([nID], [tName]) VALUES (2, N'axle')\r\n");
+            File.WriteAllText(Path.Combine(parts, "Schema", "Parts.sql"), "SET ANSI_NULLS ON\r\nSET QUOTED_IDENTIFIER ON\r\nCREATE TABLE [dbo].[tblParts](\r\n\t[nID] [int] NOT NULL,\r\n" +
+                "\t[tName] [nvarchar](30) NULL,\r\n CONSTRAINT [PK_tblParts] PRIMARY KEY CLUSTERED \r\n(\r\n\t[nID] ASC\r\n)WITH (PAD_INDEX = OFF, STATISTICS_NORECOMPUTE = OFF, " +
+                "IGNORE_DUP_KEY = OFF, ALLOW_ROW_LOCKS = ON, ALLOW_PAGE_LOCKS = ON) ON [PRIMARY]\r\n) ON [PRIMARY]\r\nCREATE TABLE [dbo].[tblBins](\r\n\t[nBin] [int] NOT NULL\r\n) ON [PRIMARY]\r\n");
+
+            Assert.True(new VNDBScripter().CreateDBsFromFolder(Path.GetDirectoryName(parts), _server.Folder));
+            VNDataStore db = Open("Parts");
+            Assert.Equal(new[] { "tblBins", "tblParts" }, db.DataTables().OrderBy(t => t));
+            Assert.Equal(new[] { 1, 2 }, db.Execute_GetIDs("SELECT [nID] FROM [tblParts] WHERE [tName] IN ('gear', 'axle') ORDER BY [nID]"));
+            Assert.True(db.GetTable("tblParts").GetTableIndexes(new List<string> { "nID" }).Single() is { Name: "PK_tblParts", IsPrimary: true });
         }
 
         [Fact]

@@ -40,8 +40,11 @@ namespace System.Data.OleDb
                 literals.Add(m.Value);
                 return "\u0001" + (literals.Count - 1) + "\u0002";
             });
+            // As in a SQL Server batch, a statement may also end where a line outside parentheses starts the next one.
+            string batch = Regex.Replace(masked, @"^(?=[ \t]*(?:SET\s+\w+\s+(?:ON|OFF)\s*$|CREATE\s|ALTER\s|DROP\s|INSERT\s|UPDATE\s|DELETE\s))",
+                m => masked.Take(m.Index).Count(c => c == '(') == masked.Take(m.Index).Count(c => c == ')') ? ";" : "", RegexOptions.IgnoreCase | RegexOptions.Multiline);
             List<Statement> statements = new List<Statement>();
-            foreach (string part in SqliteTableDef.SplitTopLevel(masked, ';'))
+            foreach (string part in SqliteTableDef.SplitTopLevel(batch, ';'))
             {
                 if (part.Trim() != "") statements.Add(TranslateOne(part.Trim(), literals, currentDatabase));
             }
@@ -74,6 +77,8 @@ namespace System.Data.OleDb
                 return SqliteTableDef.Bracket(database) + ".";
             }, IC);
             s = Regex.Replace(s, @"\[dbo\]\.", "", IC);
+            // Storage options of scripted tables and indexes have no SQLite form.
+            s = Regex.Replace(s, @"\bWITH\s*\([^()]*\)|\bON\s+\[PRIMARY\]", "", IC);
 
             Match m2;
             if ((m2 = Regex.Match(s, @"^CREATE\s+DATABASE\s+" + IDENT + @"\s*$", IC)).Success)
@@ -81,7 +86,7 @@ namespace System.Data.OleDb
                 string name = SqliteTableDef.Unquote(m2.Groups[1].Value);
                 return new Statement { Native = conn => CreateDatabase(conn, name) };
             }
-            if (Regex.IsMatch(s, @"^ALTER\s+DATABASE\b", IC))
+            if (Regex.IsMatch(s, @"^(ALTER\s+DATABASE\b|SET\s+\w+\s+(ON|OFF)$)", IC))
             {
                 return new Statement { Native = conn => { } };
             }
@@ -91,7 +96,11 @@ namespace System.Data.OleDb
                 int dot = target.IndexOf('.');
                 string sql = "ALTER TABLE " + SqliteTableDef.Bracket(SqliteTableDef.Unquote(target.Substring(0, dot))) + " RENAME COLUMN " +
                     SqliteTableDef.Bracket(SqliteTableDef.Unquote(target.Substring(dot + 1))) + " TO " + SqliteTableDef.Bracket(literalValue(int.Parse(m2.Groups[2].Value)));
-                return new Statement { Sql = sql };
+                return SchemaChange(sql);
+            }
+            if (Regex.IsMatch(s, @"^ALTER\s+TABLE\s+" + IDENT + @"\s+DROP\s+COLUMN\b", IC))
+            {
+                return SchemaChange(unmask(s));
             }
             if ((m2 = Regex.Match(s, @"^DROP\s+INDEX\s+" + IDENT + @"\s*\.\s*" + IDENT + @"\s*$", IC)).Success)
             {
@@ -129,6 +138,20 @@ namespace System.Data.OleDb
             s = RewriteTop(s);
             bool needsCatalog = Regex.IsMatch(s, @"\b(sys_\w+|INFORMATION_SCHEMA_\w+|OBJECT_ID\s*\()", IC);
             return new Statement { Sql = unmask(s), NeedsCatalog = needsCatalog, Databases = databases };
+        }
+
+        /// <summary>
+        /// A column drop or rename, which SQL Server makes under views that read the table: SQLite's
+        /// check of every view against the changed schema is turned off while it runs.
+        /// </summary>
+        private static Statement SchemaChange(string sql)
+        {
+            return new Statement { Native = conn =>
+            {
+                SqliteTableDef.Exec(conn.Sqlite, "PRAGMA writable_schema = ON");
+                try { SqliteTableDef.Exec(conn.Sqlite, sql); }
+                finally { SqliteTableDef.Exec(conn.Sqlite, "PRAGMA writable_schema = OFF"); }
+            } };
         }
 
         /// <summary>Column types as SQLite takes them: no brackets around a type name, (MAX) as (-1), no CLUSTERED.</summary>
