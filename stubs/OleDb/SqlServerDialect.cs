@@ -42,7 +42,7 @@ namespace System.Data.OleDb
             });
             // As in a SQL Server batch, a statement may also end where a line outside parentheses starts the next one.
             string batch = Regex.Replace(masked, @"^(?=[ \t]*(?:SET\s+\w+\s+(?:ON|OFF)\s*$|CREATE\s|ALTER\s|DROP\s|INSERT\s|UPDATE\s|DELETE\s))",
-                m => masked.Take(m.Index).Count(c => c == '(') == masked.Take(m.Index).Count(c => c == ')') ? ";" : "", RegexOptions.IgnoreCase | RegexOptions.Multiline);
+                m => masked.Take(m.Index).Sum(c => c == '(' ? 1 : c == ')' ? -1 : 0) == 0 ? ";" : "", RegexOptions.IgnoreCase | RegexOptions.Multiline);
             List<Statement> statements = new List<Statement>();
             foreach (string part in SqliteTableDef.SplitTopLevel(batch, ';'))
             {
