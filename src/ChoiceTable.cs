@@ -532,9 +532,10 @@ namespace CyneZo
 
         /// <summary>
         /// Returns true whenever no exception occurs and a store is present. That includes the case
-        /// where the row already existed and nothing was inserted.
+        /// where the row already existed and nothing was inserted. With zeroIsID an ID of 0 is
+        /// kept as the choice's own ID.
         /// </summary>
-        public bool AddChoiceToDB(ChoiceValue newChoice, SQLStatementBuilder additionalInsertFields)
+        public bool AddChoiceToDB(ChoiceValue newChoice, SQLStatementBuilder additionalInsertFields, bool zeroIsID = false)
         {
             bool retV = false;
             try
@@ -554,10 +555,10 @@ namespace CyneZo
                     newChoice.Name = newChoice.Name.Trim();
                     bool choiceInDBAlready = false;
 
-                    // An ID of 0 or Take_Next_ID means a new ID is assigned as max(nID) + 1 (max
-                    // 12 gives 13). The name duplicate check runs only in this case. A
-                    // caller-supplied ID skips it and is checked only for ID collisions.
-                    if (newChoice.ID == Take_Next_ID || newChoice.ID == 0)
+                    // An ID of 0 (unless zeroIsID) or Take_Next_ID means a new ID is assigned as
+                    // max(nID) + 1 (max 12 gives 13). The name duplicate check runs only in this
+                    // case. A caller-supplied ID skips it and is checked only for ID collisions.
+                    if (newChoice.ID == Take_Next_ID || (newChoice.ID == 0 && !zeroIsID))
                     {
                         // Goes through Table rather than the store because RecordExists needs the
                         // source table name.
@@ -670,6 +671,7 @@ namespace CyneZo
             sb.Start_Delete(SourceTableName);
             sb.AddEqualCondition(FLD_ID, choiceIDToRemove);
             ChoicesDataStore.ExecuteNonQuery(sb);
+            _choiceValues.RemoveAll(c => c.ID == choiceIDToRemove);
         }
         #endregion
 
@@ -907,7 +909,8 @@ namespace CyneZo
         /// <summary>
         /// Each enum member becomes a row with its integer value as nID and its name with
         /// underscores turned into spaces. IDs that already exist are skipped, so running this
-        /// again adds only new members. The cast to int assumes the enum is int-based.
+        /// again adds only new members. A member of value 0 keeps 0 as its ID. The cast to int
+        /// assumes the enum is int-based.
         /// </summary>
         public void UpdateFromEnum(System.Type type)
         {
@@ -916,7 +919,7 @@ namespace CyneZo
                 ChoiceValue newChoice = new ChoiceValue();
                 newChoice.ID = val;
                 newChoice.Name = ConvertEnumToName(type, val);
-                AddChoiceToDB(newChoice);
+                AddChoiceToDB(newChoice, null, true);
             }
         }
 

@@ -206,10 +206,19 @@ namespace CyneZo
                         AddField("AlterTempField", dataType, dataSize);
                         var sql = "UPDATE [" + SqlName(_tableName) + "] SET [AlterTempField]=[" + SqlName(fieldName) + "]";
                         // Values that do not convert to the new type make this update fail. The
-                        // original column has not been dropped at that point, but its indexes are
-                        // already removed and are not rebuilt.
+                        // original column is then kept: the temporary column is dropped and the
+                        // indexes are rebuilt.
+                        _ds.LastErrorMessage = "";
                         _ds.ExecuteScalar(sql);
-                        if (DeleteField(fieldName))
+                        if (_ds.LastErrorMessage != "")
+                        {
+                            DeleteField("AlterTempField");
+                            foreach (FieldIndexInfo index in indexes)
+                            {
+                                CreateIndex(index);
+                            }
+                        }
+                        else if (DeleteField(fieldName))
                         {
                             // The return value reflects only the rename; it does not reflect the
                             // index rebuild.
@@ -235,11 +244,11 @@ namespace CyneZo
             try
             {
                 var sql = "";
-                // Primary-key and unique indexes are constraints, so they are dropped with ALTER
-                // TABLE. Plain indexes are dropped with DROP INDEX.
+                // Primary keys and unique constraints are dropped with ALTER TABLE. Other indexes,
+                // unique ones made with CREATE UNIQUE INDEX among them, are dropped with DROP INDEX.
                 if (index.IsPrimary)
                     sql = "ALTER TABLE [" + SqlName(_tableName) + "] DROP CONSTRAINT [" + SqlName(index.Name) + "]";
-                else if (index.IsUnique)
+                else if (index.IsUniqueConstraint)
                     sql = "ALTER TABLE [" + SqlName(_tableName) + "] DROP CONSTRAINT [" + SqlName(index.Name) + "]";
                 else
                     sql = "DROP INDEX [" + SqlName(_tableName) + "].[" + SqlName(index.Name) + "]";
@@ -622,7 +631,7 @@ namespace CyneZo
                 if (!string.IsNullOrEmpty(fieldList))
                 {
                     string sql = "SELECT sys.indexes.name AS 'IndexName',sys.columns.name AS 'ColumnName',"+
-                        "sys.indexes.is_primary_key AS 'IsPrimaryKey',sys.indexes.is_unique AS 'IsUnique' FROM sys.indexes, sys.index_columns, sys.columns, sys.tables " +
+                        "sys.indexes.is_primary_key AS 'IsPrimaryKey',sys.indexes.is_unique AS 'IsUnique',sys.indexes.is_unique_constraint AS 'IsUniqueConstraint' FROM sys.indexes, sys.index_columns, sys.columns, sys.tables " +
                       "WHERE sys.indexes.object_id = sys.index_columns.object_id " +
                       "and sys.indexes.index_id = sys.index_columns.index_id " +
                       "and sys.index_columns.object_id = sys.columns.object_id " +
@@ -639,6 +648,7 @@ namespace CyneZo
                             info.Name = VNDataRow.Get(dr, "IndexName");
                             info.IsPrimary = VNDataRow.GetB(dr, "IsPrimaryKey");
                             info.IsUnique = VNDataRow.GetB(dr, "IsUnique");
+                            info.IsUniqueConstraint = VNDataRow.GetB(dr, "IsUniqueConstraint");
                             // Reads all columns of the index, not only the requested ones, so a
                             // composite index can be rebuilt in full.
                             info.Columns = this.GetIndexColumns(info);
@@ -740,6 +750,7 @@ namespace CyneZo
                             sql.AddUpdateSet(map.FieldName, map.ValueB);
                             break;
                         case DataType.Currency:
+                        case DataType.Decimal:
                             sql.AddUpdateSet(map.FieldName, map.ValueC);
                             break;
                         case DataType.Date:
@@ -751,14 +762,13 @@ namespace CyneZo
                         case DataType.Memo:
                         case DataType.MultiChoice:
                         case DataType.HTML:
+                        case DataType.Password:
                             sql.AddUpdateSet(map.FieldName, map.ValueS);
                             break;
                         case DataType.Number:
                         case DataType.SingleChoice:
                             sql.AddUpdateSet(map.FieldName, map.ValueL);
                             break;
-                        // Password and Decimal values fall here and are silently left out of the
-                        // statement.
                         default:
                             break;
                     }
@@ -778,6 +788,7 @@ namespace CyneZo
                             sql.AddInsertField(map.FieldName, map.ValueB);
                             break;
                         case DataType.Currency:
+                        case DataType.Decimal:
                             sql.AddInsertField(map.FieldName, map.ValueC);
                             break;
                         case DataType.Date:
@@ -789,6 +800,7 @@ namespace CyneZo
                         case DataType.Memo:
                         case DataType.MultiChoice:
                         case DataType.HTML:
+                        case DataType.Password:
                             sql.AddInsertField(map.FieldName, map.ValueS);
                             break;
                         case DataType.Number:

@@ -396,8 +396,7 @@ namespace CyneZo
         // A random 4-digit marker stands in for bad characters, so replacements are not checked
         // again by IsAlphaNum. It is then turned into underscores.
         string numStr = rand.Next(1000, 9999).ToString();
-        // IndexOf > 0 does not detect the marker at position 0.
-        while (name.IndexOf(numStr) > 0)
+        while (name.IndexOf(numStr) >= 0)
         {
           numStr = rand.Next(1000, 9999).ToString();
         }

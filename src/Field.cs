@@ -91,8 +91,8 @@ namespace CyneZo
 
         public int ConvertToChoiceIDIfNeeded(string value)
         {
-            // -5555 is returned for a non-SingleChoice field that is not numeric. A numeric string
-            // returns its own number without checking that it is a valid choice ID.
+            // -5555 is returned for a non-SingleChoice field, and when the ID lookup fails. A
+            // numeric string returns its own number without checking that it is a valid choice ID.
             int id = -5555;
             try
             {
@@ -104,6 +104,7 @@ namespace CyneZo
             catch (Exception exp)
             {
                 MqEventLog.LogError(exp);
+                id = -5555;
             }
             return id;
         }

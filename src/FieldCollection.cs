@@ -18,6 +18,7 @@ namespace CyneZo
         VNDataStoreCollection _dsColl;
         List<Field> _fields = new List<Field>();
         string _source = "";
+        string _srcTable = "tblDtsFields";
 
         public FieldCollection(VNDataStoreCollection dsColl)
         {
@@ -39,6 +40,7 @@ namespace CyneZo
         {
 
             StringBuilder sLog = new StringBuilder(3000);
+            _srcTable = srcTable;
             try
             {
                 //Load the fields in
@@ -98,10 +100,9 @@ namespace CyneZo
             Field ret = null;
             while (keepGoing)
             {
-                // The next candidate is the first one in list order with an ID above the last one
-                // tried, not the lowest such ID. If the list is not sorted by ID, some candidates
-                // can be skipped.
-                ret = _fields.Where(x => x.Name.Equals(sFieldName, StringComparison.CurrentCultureIgnoreCase) && x.RelationshipType == iRelationShipType && x.ID > iSearchFromFldID).FirstOrDefault();
+                // The next candidate is the lowest ID above the last one tried, so no candidate is
+                // skipped whatever the order of the list.
+                ret = _fields.Where(x => x.Name.Equals(sFieldName, StringComparison.CurrentCultureIgnoreCase) && x.RelationshipType == iRelationShipType && x.ID > iSearchFromFldID).OrderBy(x => x.ID).FirstOrDefault();
                 if (ret == null)
                 {
                     keepGoing = false;
@@ -296,14 +297,13 @@ namespace CyneZo
         public List<Field> List { get { return _fields; } }
 
         /// <summary>
-        /// Always reloads from tblDtsFields, even if the collection was first built from another
-        /// srcTable.
+        /// Reloads from the table the collection was built from.
         /// </summary>
         public void Reload()
         {
             MqEventLog.LogInformation("Reloading fields " + _source, MqEventLog.EventLogLevel.Verbose);
             _fields.Clear();
-            LoadFromDB("tblDtsFields");
+            LoadFromDB(_srcTable);
         }
 
         public List<Field> FindAll(Predicate<Field> match)

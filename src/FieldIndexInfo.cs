@@ -11,5 +11,6 @@ namespace CyneZo
         public List<string> Columns { get; set; }
         public bool IsPrimary { get; set; }
         public bool IsUnique { get; set; }
+        public bool IsUniqueConstraint { get; set; }
     }
 }

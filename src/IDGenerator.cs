@@ -29,6 +29,11 @@ namespace CyneZo
     /// NextMax.
     /// </summary>
     public SQLStatementBuilder IDsFilterWhere { get; set; }
+    /// <summary>
+    /// The name (tName) of the counter row in tblNextID, written into the row that FromTable
+    /// inserts when there is none yet.
+    /// </summary>
+    public string IDsName { get; set; }
     public VNDataStore.DataStoreType IDsTableDSType { get; set; }
   }
 
@@ -66,6 +71,7 @@ namespace CyneZo
         SQLStatementBuilder condition = new SQLStatementBuilder();
         condition.AddEqualCondition(FLD_NEXT_ID_NAME, tableName);
         genParams.IDsFilterWhere = condition;
+        genParams.IDsName = tableName;
       }
       genParams.IDsTableDSType = VNDataStore.DataStoreType.cenDef;
 
@@ -96,7 +102,7 @@ namespace CyneZo
         case IDGeneratorParams.cenNewIDMechanism.cenGetNewID_FromTable:
           result = GetNewID_FromTable(dsSource, newIDGenParams.IDsTableName,
                                               newIDGenParams.IDsFieldName,
-                                              newIDGenParams.IDsFilterWhere);
+                                              newIDGenParams.IDsFilterWhere, newIDGenParams.IDsName);
           break;
         default:
           break;
@@ -105,11 +111,11 @@ namespace CyneZo
     }
     /// <summary>
     /// Returns the stored counter and moves it on by one, so a stored 57 returns 57 and leaves 58.
-    /// When there is no row, a row holding 2 is inserted and 1 is returned. Every error is
-    /// swallowed, and the method then returns 0 or the value read before the failure.
+    /// When there is no row, a row holding 2, named idsName when it is given, is inserted and 1 is
+    /// returned. An error is logged and thrown, so no ID is handed out.
     /// </summary>
     private static int GetNewID_FromTable(VNDataStore dsSource, string strIDTable, string strIDField,
-                                                                  SQLStatementBuilder sqlWhere = null)
+                                                                  SQLStatementBuilder sqlWhere = null, string idsName = null)
     {
       //get next available unique ID from a table like tblNextID that is meant to
       //keep generating unique IDs for a list of multiple tables.
@@ -138,8 +144,8 @@ namespace CyneZo
           newID = FIRST_DEFAULT_ID;
           sqlStmnt = new SQLStatementBuilder();
           sqlStmnt.Start_Insert(strIDTable);
-          // The inserted row gets no tName, so a later filtered lookup for this table does not
-          // find it.
+          // The inserted row gets the counter's name, so a later filtered lookup finds it.
+          if (idsName != null) sqlStmnt.AddInsertField(FLD_NEXT_ID_NAME, idsName);
           sqlStmnt.AddInsertField(strIDField, newID + NEXT_ID_INCREMENT);
           sqlStmnt.FinishInsert();
           dsSource.ExecuteNonQuery(sqlStmnt);
@@ -165,15 +171,18 @@ namespace CyneZo
             //delete the records holding the returned id
             sqlStmnt = new SQLStatementBuilder();
             // With several matching rows the lowest ID is used up by deleting its row, and nothing
-            // is incremented.
+            // is incremented. Only rows the caller's where picked are deleted.
             sqlStmnt.Start_Delete(strIDTable);
             sqlStmnt.AddEqualCondition(strIDField, newID);
+            if (sqlWhere != null) sqlStmnt.AndToAllWhere(sqlWhere.WhereCondition);
             dsSource.ExecuteScalar(sqlStmnt);
           }
         }
       }
       catch (Exception ex)
       {
+        MqEventLog.LogError(ex);
+        throw;
       }
 
       return newID;
@@ -182,7 +191,7 @@ namespace CyneZo
     /// <summary>
     /// Registers tableName in tblNextID once. The counter starts at 10000, or at one past the
     /// table's current max nID if that is higher; for example, a max of 12000 gives 12001. An
-    /// existing row is left unchanged, and errors are swallowed.
+    /// existing row is left unchanged, and errors are logged and thrown.
     /// </summary>
     public static void Add(string tableName, VNDataStore dsDef)
     {
@@ -220,6 +229,8 @@ namespace CyneZo
       }
       catch (Exception ex)
       {
+        MqEventLog.LogError(ex);
+        throw;
       }
     }
     #endregion

@@ -99,6 +99,9 @@ namespace CyneZo.Tests
 
             Assert.True(_people.AlterFieldType("tCode", DataType.Text, 20));
             Assert.True(_people.GetTableIndexes(new List<string> { "tCode" }).Single().IsUnique);
+            _ds.ExecuteNonQuery("ALTER TABLE [tblPeople] ADD CONSTRAINT [UQ_Name] UNIQUE (tName)");
+            Assert.True(_people.AlterFieldType("tName", DataType.Text, 80));
+            Assert.Equal(new[] { "IX_Name", "UQ_Name" }, _people.GetTableIndexes(new List<string> { "tName" }).Select(i => i.Name).OrderBy(n => n));
 
             Assert.True(_people.AlterFieldType("nID", DataType.Decimal, 2));
             var pk = _people.GetTableIndexes(new List<string> { "nID" }).Single();
@@ -107,6 +110,13 @@ namespace CyneZo.Tests
             Assert.Equal(new[] { "A", "B" }, Names("tCode"));
             Assert.False(_people.FieldExists("AlterTempField"));
             Assert.False(_people.AlterFieldType("tNone", DataType.Text, 5));
+
+            // A NULL does not go into the NOT NULL column of a Boolean: the column stays as it was.
+            _ds.ExecuteNonQuery("INSERT [tblPeople] ([nID], [tName], [tCode]) VALUES (3, NULL, 'C')");
+            Assert.False(_people.AlterFieldType("tName", DataType.Boolean, 0));
+            Assert.Equal(new[] { "Ann", "Bob", "" }, Names("tName"));
+            Assert.Equal(2, _people.GetTableIndexes(new List<string> { "tName" }).Count);
+            Assert.False(_people.FieldExists("AlterTempField"));
         }
 
         [Fact]

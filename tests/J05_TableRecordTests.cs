@@ -14,7 +14,7 @@ namespace CyneZo.Tests
         {
             _ds = _server.Def();
             _ds.ExecuteNonQuery("CREATE TABLE [tblPeople] ([nID] INT NOT NULL, [tName] NVARCHAR (50) NULL, [nAge] INT NULL, [fActive] BIT NULL, " +
-                "[dBorn] DATETIME NULL, [cPay] MONEY NULL); INSERT [tblPeople] ([nID], [tName], [nAge]) VALUES (1, 'Ann', 30); " +
+                "[dBorn] DATETIME NULL, [cPay] MONEY NULL, [tSecret] NVARCHAR (20) NULL, [nRate] DECIMAL (18,4) NULL); INSERT [tblPeople] ([nID], [tName], [nAge]) VALUES (1, 'Ann', 30); " +
                 "INSERT [tblPeople] ([nID], [tName], [nAge]) VALUES (2, 'Bob', 40); INSERT [tblPeople] ([nID], [tName], [nAge]) VALUES (0, 'Zero', 50)");
             _people = _ds.GetTable("tblPeople");
         }
@@ -48,18 +48,22 @@ namespace CyneZo.Tests
                 {
                     new FieldValueMapping("tName", "Cy", DataType.Text), new FieldValueMapping("nAge", 9, DataType.Number),
                     new FieldValueMapping("fActive", true, DataType.Boolean), new FieldValueMapping("dBorn", born, DataType.DateTime),
-                    new FieldValueMapping("cPay", 12.5m, DataType.Currency), new FieldValueMapping("tSecret", "x", DataType.Password)
+                    new FieldValueMapping("cPay", 12.5m, DataType.Currency), new FieldValueMapping("tSecret", "x", DataType.Password), new FieldValueMapping("nRate", 2.75m, DataType.Decimal)
                 }
             };
             Assert.True(_people.SaveRecord(person));
             Assert.Equal("Cy", _people.GetRecordValue(7, "nID", "tName"));
             Assert.Equal(born, MqUtilsNET.MqCenUtils.IfNullDate(_people.GetRecordValue(7, "nID", "dBorn")));
             Assert.Equal(12.5m, MqUtilsNET.MqCenUtils.IfNullCurrency(_people.GetRecordValue(7, "nID", "cPay")));
+            Assert.Equal(("x", 2.75m), (_people.GetRecordValue(7, "nID", "tSecret"), MqUtilsNET.MqCenUtils.IfNullCurrency(_people.GetRecordValue(7, "nID", "nRate"))));
 
             person.FieldValues[0].Value = "Cyd";
             person.FieldValues[2].Value = false;
+            person.FieldValues[5].Value = "y";
+            person.FieldValues[6].Value = 3.5m;
             Assert.True(_people.SaveRecord(person));
             Assert.Equal("Cyd", _people.GetRecordValue(7, "nID", "tName"));
+            Assert.Equal(("y", 3.5m), (_people.GetRecordValue(7, "nID", "tSecret"), MqUtilsNET.MqCenUtils.IfNullCurrency(_people.GetRecordValue(7, "nID", "nRate"))));
             Assert.Equal(0, _people.GetRecordValue(7, "nID", "fActive"));
             Assert.Equal(4, _ds.ExecuteScalar("SELECT COUNT(*) FROM [tblPeople]"));
         }

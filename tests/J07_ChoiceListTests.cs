@@ -10,7 +10,7 @@ namespace CyneZo.Tests
         private readonly VNDataStoreCollection _stores;
         private readonly VNDataStore _users;
 
-        public enum Size { Extra_Small = 3, Large = 7 }
+        public enum Size { Any = 0, Extra_Small = 3, Large = 7 }
 
         public J07_ChoiceListTests()
         {
@@ -56,8 +56,9 @@ namespace CyneZo.Tests
             var sizes = ChoiceTable.CreateAndRegister(new ChoiceTableDef { SourceTableName = "tblSizes", DefaultChoicesEnum = typeof(Size) }, _stores);
             Assert.Equal("Extra Small", sizes.GetName(3));
             Assert.Equal(7, sizes.GetID("Large"));
+            Assert.Equal(0, sizes.GetID("Any"));
             sizes.UpdateFromEnum(typeof(Size));
-            Assert.Equal(2, sizes.GetChoices(0).Count);
+            Assert.Equal(3, sizes.GetChoices(0).Count);
             Assert.Equal("Large", ChoiceTable.ConvertEnumToName(Size.Large));
         }
 

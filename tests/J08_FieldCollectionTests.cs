@@ -148,6 +148,10 @@ namespace CyneZo.Tests
             Assert.Null(fields.GetField(20));
             fields.Reload();
             Assert.Equal("nAge", fields.GetField(20).Name);
+            _def.ExecuteNonQuery("CREATE VIEW [vFieldFive] AS SELECT * FROM [tblDtsFields] WHERE [nID] = 5");
+            var five = new FieldCollection(_stores, "vFieldFive");
+            five.Reload();
+            Assert.Equal(new[] { 5 }, five.List.Select(f => f.ID));
 
             Field age = fields.GetField(20);
             Assert.True(age.IsInTable(new TableDef { DataStore = VNDataStore.DataStoreType.cenUsers, Name = "TBLPEOPLE" }));

@@ -35,6 +35,27 @@ namespace CyneZo.Tests
         }
 
         [Fact]
+        public void ATableWithoutACounterRowGetsOneAndSeveralRowsStayWithTheirTable()
+        {
+            Assert.Equal(1, IDGenerator.GetNextID("tblNotes", _ds));
+            Assert.Equal(2, IDGenerator.GetNextID("tblNotes", _ds));
+
+            _ds.ExecuteNonQuery("INSERT [tblNextID] ([tName], [nID]) VALUES ('tblNotes', 10); INSERT [tblNextID] ([tName], [nID]) VALUES ('tblEvents', 3)");
+            Assert.Equal(3, IDGenerator.GetNextID("tblNotes", _ds));
+            Assert.Equal(3, IDGenerator.GetNextID("tblEvents", _ds));
+            Assert.Equal(10, IDGenerator.GetNextID("tblNotes", _ds));
+        }
+
+        [Fact]
+        public void AFailedLookupHandsOutNoID()
+        {
+            var where = new SQLStatementBuilder();
+            where.AddEqualCondition("tNone", "x");
+            var genParams = new IDGeneratorParams { NewIDMechanism = IDGeneratorParams.cenNewIDMechanism.cenGetNewID_FromTable, IDsTableName = "tblNextID", IDsFieldName = "nID", IDsFilterWhere = where };
+            Assert.ThrowsAny<Exception>(() => IDGenerator.GetNextID(genParams, _ds));
+        }
+
+        [Fact]
         public void CustomQueriesCountInTblNextObjectID()
         {
             Assert.Equal(1, IDGenerator.GetNextID("tblSystemCustomQueries", _ds));

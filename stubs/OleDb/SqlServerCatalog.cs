@@ -26,7 +26,7 @@ namespace System.Data.OleDb
             "sys_views (object_id INT, name TEXT COLLATE NOCASE)",
             "sys_columns (object_id INT, column_id INT, name TEXT COLLATE NOCASE, system_type_id INT, max_length INT, is_nullable INT, collation_name TEXT)",
             "sys_types (system_type_id INT, name TEXT COLLATE NOCASE)",
-            "sys_indexes (object_id INT, index_id INT, name TEXT COLLATE NOCASE, is_primary_key INT, is_unique INT)",
+            "sys_indexes (object_id INT, index_id INT, name TEXT COLLATE NOCASE, is_primary_key INT, is_unique INT, is_unique_constraint INT)",
             "sys_index_columns (object_id INT, index_id INT, column_id INT)",
             "sys_databases (name TEXT COLLATE NOCASE, collation_name TEXT)"
         };
@@ -149,7 +149,7 @@ namespace System.Data.OleDb
                         SqliteTableDef.ConstraintColumns(c).SequenceEqual(names, StringComparer.OrdinalIgnoreCase));
                     name = (constraint == null ? null : def.ConstraintName(constraint)) ?? (origin == "pk" ? "PK_" + def.Name : name);
                 }
-                Insert(db, "sys_indexes", objectID, indexID, name, origin == "pk" ? 1 : 0, (long)index[1]);
+                Insert(db, "sys_indexes", objectID, indexID, name, origin == "pk" ? 1 : 0, (long)index[1], origin == "u" ? 1 : 0);
                 foreach (object[] column in columns) Insert(db, "sys_index_columns", objectID, indexID, (long)column[0] + 1);
             }
         }

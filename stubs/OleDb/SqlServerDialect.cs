@@ -226,7 +226,7 @@ namespace System.Data.OleDb
             def.Save(conn.Sqlite);
         }
 
-        /// <summary>Drops a primary-key or unique constraint; a unique index of that name is dropped as SQL Server's constraint would be.</summary>
+        /// <summary>Drops a primary-key or unique constraint; an index made with CREATE INDEX is no constraint.</summary>
         private static void DropConstraint(OleDbConnection conn, string table, string name)
         {
             SqliteTableDef def = LoadTable(conn, table);
@@ -237,9 +237,7 @@ namespace System.Data.OleDb
                 def.Save(conn.Sqlite);
                 return;
             }
-            string sql = "SELECT COUNT(*) FROM sqlite_master WHERE type = 'index' AND name = $p0 COLLATE NOCASE AND tbl_name = $p1 COLLATE NOCASE";
-            if ((long)SqliteTableDef.Rows(conn.Sqlite, sql, name, table)[0][0] == 0) throw new InvalidOperationException("'" + name + "' is not a constraint.");
-            SqliteTableDef.Exec(conn.Sqlite, "DROP INDEX " + SqliteTableDef.Bracket(name));
+            throw new InvalidOperationException("'" + name + "' is not a constraint. Could not drop constraint.");
         }
     }
 }
