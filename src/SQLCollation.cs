@@ -58,9 +58,13 @@ namespace CyneZo
                                     }
                                     else if (index.IsUnique)
                                     {
-                                        // A unique index is dropped here as a constraint, but it
-                                        // is recreated below as a unique index.
-                                        sql = "ALTER TABLE [" + tableName + "] DROP CONSTRAINT [" + index.Name + "]\nGO\n";
+                                        // A unique constraint is dropped as a constraint and a
+                                        // unique index with DROP INDEX; both are recreated below
+                                        // as a unique index.
+                                        if (index.IsUniqueConstraint)
+                                            sql = "ALTER TABLE [" + tableName + "] DROP CONSTRAINT [" + index.Name + "]\nGO\n";
+                                        else
+                                            sql = "DROP INDEX [" + tableName + "].[" + index.Name + "]\nGO\n";
                                         if (!dropQueries.Exists(x => x == sql)) dropQueries.Add(sql);
                                         sql = "CREATE UNIQUE INDEX " + index.Name + " ON [" + tableName + "](" + columnsAsCommaDelim + ")\nGO\n";
                                         if (!createQueries.Exists(x => x == sql)) createQueries.Add(sql);

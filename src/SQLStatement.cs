@@ -42,8 +42,8 @@ namespace CyneZo
             {
                 _select = value;
                 // The keyword check is case-sensitive here, unlike Where. A lowercase "select ..."
-                // gets a second SELECT added.
-                if (!_select.Trim().StartsWith("SELECT ".Trim()))
+                // gets a second SELECT added. A null Select stays null.
+                if (_select != null && !_select.Trim().StartsWith("SELECT ".Trim()))
                 {
                     _select = "SELECT " + _select;
                 }
@@ -58,7 +58,7 @@ namespace CyneZo
             set
             {
                 _from = value;
-                if (!_from.Trim().StartsWith(" FROM ".Trim()))
+                if (_from != null && !_from.Trim().StartsWith(" FROM ".Trim()))
                 {
                     _from = " FROM " + _from;
                 }
@@ -102,9 +102,8 @@ namespace CyneZo
                 string whereClause = _where;
                 if (!string.IsNullOrWhiteSpace(whereClause))
                 {
-                    // Every "WHERE" substring is replaced, not just the leading keyword. This is
-                    // case-sensitive, so a lowercase "where" stays.
-                    whereClause = whereClause.Replace(" WHERE ".Trim(), " ");
+                    // Only the leading keyword goes; a subquery keeps its own WHERE.
+                    whereClause = SQLStatementBuilder.RemoveStringFromExpStringStart(whereClause, " WHERE ");
                 }
                 return whereClause;
             }
@@ -219,7 +218,7 @@ namespace CyneZo
         }
 
         /// <summary>
-        /// The clause order is fixed: Select, From, Where, Union, GroupBy, Having, OrderBy, Paging.
+        /// The clause order is fixed: Select, From, Where, GroupBy, Having, Union, OrderBy, Paging.
         /// Only Select statements get a SELECT part, and other types start at FROM.
         /// </summary>
         public string GetSQL()
@@ -235,9 +234,9 @@ namespace CyneZo
                 }
                 sqlQuery += "\n" + From;
                 sqlQuery += "\n" + Where;
-                sqlQuery += "\n" + Union;
                 sqlQuery += "\n" + GroupBy;
                 sqlQuery += "\n" + Having;
+                sqlQuery += "\n" + Union;
                 sqlQuery += "\n" + OrderBy;
                 sqlQuery += " " + Paging;
             }

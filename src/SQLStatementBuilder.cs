@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using MqUtilsNET;
@@ -507,7 +508,7 @@ namespace CyneZo
         /// <param name="value">Value to compare against.</param>
         public void AddEqualCondition(string field, decimal value)
         {
-            AndToWhere_Simple(BracketColumn(field) + " = " + value);
+            AndToWhere_Simple(BracketColumn(field) + " = " + value.ToString(CultureInfo.InvariantCulture));
         }
 
         public void AddEqualCondition(string field, bool value)
@@ -527,7 +528,7 @@ namespace CyneZo
 
         public void AddEqualConditionOR(string field, decimal value)
         {
-            OrToWhere_Simple(BracketColumn(field) + " = " + value);
+            OrToWhere_Simple(BracketColumn(field) + " = " + value.ToString(CultureInfo.InvariantCulture));
         }
 
         public void AddNotEqualConditionOR(string field, int value)
@@ -870,7 +871,7 @@ namespace CyneZo
 
         public void AddInsertField(string field, decimal value)
         {
-            AddInsertField_Common(field, value.ToString());
+            AddInsertField_Common(field, value.ToString(CultureInfo.InvariantCulture));
         }
 
         /// <summary>
@@ -1012,7 +1013,7 @@ namespace CyneZo
         public void AddUpdateSet(string field, decimal value)
         {
             PrepareSetClause();
-            _set += BracketColumn(field) + " = " + value;
+            _set += BracketColumn(field) + " = " + value.ToString(CultureInfo.InvariantCulture);
         }
 
         private bool ShouldAddField(string field, string[] validFields)
@@ -1108,7 +1109,7 @@ namespace CyneZo
             {
                 value = System.Data.SqlTypes.SqlDateTime.MinValue.Value;
             }
-            string valueAsString = value.ToString("yyyy-MM-dd HH:mm:ss");
+            string valueAsString = value.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
             return "{ts '" + valueAsString + "' }";
         }
 
@@ -1220,7 +1221,10 @@ namespace CyneZo
         {
             string stringToRemoveFromStart_tr = stringToRemoveFromStart.Trim();
             int reqStringIndex = where.IndexOf(stringToRemoveFromStart_tr, StringComparison.InvariantCultureIgnoreCase);
-            if (reqStringIndex >= 0 && reqStringIndex <= 4) // only remove 'where' if it is beginning of exp
+            int reqStringEnd = reqStringIndex + stringToRemoveFromStart_tr.Length;
+            // only remove 'where' if it is the first word of exp, not the start of a name
+            if (reqStringIndex >= 0 && reqStringIndex <= 4 && where.Substring(0, reqStringIndex).Trim() == "" &&
+                (reqStringEnd == where.Length || !char.IsLetterOrDigit(where[reqStringEnd]) && where[reqStringEnd] != '_'))
             {
                 where = where.Remove(reqStringIndex, stringToRemoveFromStart_tr.Length);
             }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Xunit;
 using static CyneZo.Tests.Sql;
 
@@ -141,6 +142,37 @@ namespace CyneZo.Tests
         }
 
         [Fact]
+        public void NumbersAndDatesAreWrittenAlikeInEveryCulture()
+        {
+            CultureInfo before = CultureInfo.CurrentCulture;
+            var comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            comma.NumberFormat.NumberDecimalSeparator = ",";
+            comma.DateTimeFormat.TimeSeparator = ".";
+            CultureInfo.CurrentCulture = comma;
+            try
+            {
+                var b = new SQLStatementBuilder();
+                b.AddEqualCondition("m", 1.5m);
+                b.AddEqualCondition("d", new DateTime(2024, 2, 3, 4, 5, 6));
+                Assert.Equal("[m] = 1.5 AND [d] = {ts '2024-02-03 04:05:06' }", Norm(b.WhereCondition));
+                var ins = new SQLStatementBuilder();
+                ins.Start_Insert("t");
+                ins.AddInsertField("a", 2.25m);
+                ins.AddInsertField("b", 1);
+                ins.FinishInsert();
+                Assert.Equal("INSERT [t] ( [a], [b]) VALUES ( 2.25, 1)", Norm(ins));
+                var upd = new SQLStatementBuilder();
+                upd.Start_Update("t");
+                upd.AddUpdateSet("a", 0.5m);
+                Assert.Equal("UPDATE [t] SET [a] = 0.5", Norm(upd));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = before;
+            }
+        }
+
+        [Fact]
         public void AppendedTextIsJoinedToTheStoredValue()
         {
             using (var server = new TestServer())
@@ -195,6 +227,8 @@ namespace CyneZo.Tests
             s.MakeTopN(3);
             Assert.Equal("SELECT TOP 3 [a], [b]", Norm(s.Select));
             Assert.Equal(" COUNT([x]) ", SQLStatement.CountColumn("[x]"));
+
+            Assert.Null(new SQLStatement(SQLStatement.StatementType.Update).Clone().Select);
         }
 
         [Fact]
@@ -203,13 +237,15 @@ namespace CyneZo.Tests
             var sub = new SQLStatement(SQLStatement.StatementType.Select);
             sub.Select = "1";
             sub.From = "[u]";
+            sub.Where = "[u].[a] = [t].[a]";
             var s = new SQLStatement(SQLStatement.StatementType.Select);
             s.Select = "*";
             s.From = "[t]";
             s.Where = "[a] = 1";
             s.AndExists(sub);
             s.AndNotExists(sub);
-            Assert.Equal("WHERE [a] = 1 AND EXISTS ( SELECT 1 FROM [u] ) AND NOT EXISTS ( SELECT 1 FROM [u] )", Norm(s.Where));
+            Assert.Equal("WHERE [a] = 1 AND EXISTS ( SELECT 1 FROM [u] WHERE [u].[a] = [t].[a] ) AND NOT EXISTS ( SELECT 1 FROM [u] WHERE [u].[a] = [t].[a] )", Norm(s.Where));
+            Assert.Equal("[a] = 1 AND EXISTS ( SELECT 1 FROM [u] WHERE [u].[a] = [t].[a] ) AND NOT EXISTS ( SELECT 1 FROM [u] WHERE [u].[a] = [t].[a] )", Norm(s.WhereClause));
         }
 
         [Fact]

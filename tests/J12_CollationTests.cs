@@ -16,7 +16,7 @@ namespace CyneZo.Tests
             File.Copy(Path.Combine(_server.Folder, TestServer.DEF_DB + ".db"), Path.Combine(_server.Folder, "Other.db"));
             _ds = _server.Def();
             _ds.ExecuteNonQuery("CREATE TABLE [tblPeople] ([nID] INT NOT NULL, [tCode] NVARCHAR (10) COLLATE NOCASE NOT NULL, [tNote] NVARCHAR(MAX) COLLATE NOCASE NULL, [tRef] VARCHAR(100) COLLATE NOCASE NULL, " +
-                "CONSTRAINT [PK_tblPeople] PRIMARY KEY ([nID])); CREATE INDEX IX_Code ON [tblPeople](tCode); " +
+                "CONSTRAINT [PK_tblPeople] PRIMARY KEY ([nID])); CREATE INDEX IX_Code ON [tblPeople](tCode); CREATE UNIQUE INDEX UX_Ref ON [tblPeople](tRef); " +
                 "INSERT [tblPeople] ([nID], [tCode], [tNote]) VALUES (1, 'ab', 'note')");
             _other = new VNDataStore(TestServer.Store(_server.Folder, "Other", VNDataStore.DataStoreType.cenUsers));
         }
@@ -35,9 +35,9 @@ namespace CyneZo.Tests
         public void ScriptsTheIndexesOfColumnsOffTheDatabaseCollation()
         {
             SQLCollation.GenerateScripts(new List<VNDataStore> { _ds, _other });
-            Assert.Equal("-- CenDef START --\nUSE [CenDef]\nGO\n\nDROP INDEX [tblPeople].[IX_Code]\nGO\n-- CenDef END --\n\n-- Other START --\n-- Other END --\n\n",
+            Assert.Equal("-- CenDef START --\nUSE [CenDef]\nGO\n\nDROP INDEX [tblPeople].[UX_Ref]\nGO\n\nDROP INDEX [tblPeople].[IX_Code]\nGO\n-- CenDef END --\n\n-- Other START --\n-- Other END --\n\n",
                 Script("CollationDropIndexes.sql"));
-            Assert.Equal("-- CenDef START --\nUSE [CenDef]\nGO\n\nCREATE INDEX IX_Code ON [tblPeople](tCode)\nGO\n-- CenDef END --\n\n-- Other START --\n-- Other END --\n\n",
+            Assert.Equal("-- CenDef START --\nUSE [CenDef]\nGO\n\nCREATE UNIQUE INDEX UX_Ref ON [tblPeople](tRef)\nGO\n\nCREATE INDEX IX_Code ON [tblPeople](tCode)\nGO\n-- CenDef END --\n\n-- Other START --\n-- Other END --\n\n",
                 Script("CollationCreateIndexes.sql"));
         }
 
