@@ -111,9 +111,8 @@ namespace CyneZo
                                         {
                                             if (Directory.Exists(sDataFolder))
                                             {
-                                                // Data scripts run only after every schema file has
-                                                // run. Only the result of the last file is kept in
-                                                // bRes.
+                                                // Data scripts run only when every schema file
+                                                // ran without failing.
                                                 if (ExecuteSQLFiles(sSchemaFolder, objSQLSvr, false))
                                                 {
                                                     bRes = ExecuteSQLFiles(sDataFolder, objSQLSvr, true);
@@ -183,16 +182,15 @@ namespace CyneZo
                                 else
                                     sSQL = sAllSQL.Substring(iStartIndex - 1);
 
-                                // bRes is overwritten for each chunk and file, so only the result
-                                // of the last statement is returned.
-                                bRes = ExecuteSQL(sSQL, oSQLSvr);
+                                // Every chunk runs, and one failed chunk makes the result false.
+                                bRes &= ExecuteSQL(sSQL, oSQLSvr);
 
                                 iStartIndex = iSearchIndex;
                             }
                         }
                         else
                         {
-                            bRes = ExecuteSQL(sAllSQL, oSQLSvr);
+                            bRes &= ExecuteSQL(sAllSQL, oSQLSvr);
                         }
                     }
                 }

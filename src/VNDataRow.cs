@@ -214,7 +214,8 @@ namespace CyneZo
             return retVal;
         }
         /// <summary>
-        /// Trim all string values in this row, in place.
+        /// Trim all string values in this row, in place. Other columns and read-only ones are left
+        /// as they are.
         /// </summary>
         /// <param name="row">an arbitrary <c>DataRow</c></param>
         public static void TrimAllValues(DataRow row)
@@ -225,7 +226,7 @@ namespace CyneZo
                 {
                     foreach (DataColumn dCol in row.Table.Columns)
                     {
-                        if (row[dCol.ColumnName].IsNullOrEmpty() == false)
+                        if (dCol.DataType == typeof(string) && !dCol.ReadOnly && row[dCol.ColumnName].IsNullOrEmpty() == false)
                         {
                             var oldVal = Get(row, dCol.ColumnName);
                             row[dCol] = oldVal.Trim();

@@ -22,7 +22,7 @@ namespace CyneZo
 		{
 			if (_drc != null)
 			{
-				// With no table, _enumerator stays null and MoveNext throws.
+				// With no table, _enumerator stays null and MoveNext returns false.
 				_enumerator = (IEnumerator)_drc.GetEnumerator();
 			}
 
@@ -42,7 +42,7 @@ namespace CyneZo
 		bool IEnumerator.MoveNext()
 		{
 			bool retVal = false;
-			retVal = _enumerator.MoveNext();
+			retVal = _enumerator != null && _enumerator.MoveNext();
 			return retVal;
 		}
 

@@ -318,13 +318,14 @@ namespace CyneZo
 				}
 
 				// The retry runs inside catch, so a second failure propagates to the caller,
-				// unlike the first. Rows from a partial first Fill may remain in ds.
+				// unlike the first. Rows from a partial first Fill are cleared first.
 				if (ex.Message.ToLower().Contains("timeout"))
 				{
 					// try a bit longer, if it fails again, it fails
 					MqEventLog.LogWarning("Increasing the timeout and trying again", (MqEventLog.EventLogLevel)MqEventLog.EL_OVERVIEW);
 					// With the default of 30 seconds the retry allows 90.
 					oAdapter.SelectCommand.CommandTimeout = GetCommandTimeout() * 3;
+					ds.Reset();
 					oAdapter.Fill(ds);
 				}
 			}
@@ -345,8 +346,8 @@ namespace CyneZo
 		{
 			System.Data.DataSet ds = ExecuteQuery(sql);
 			string[] vals = null;
-			// Returns null, not an empty array, when there are no rows.
-			if (ds.Tables[0].Rows.Count > 0)
+			// Returns null, not an empty array, when there are no rows or the query failed.
+			if (ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)
 			{
 				vals = new string[ds.Tables[0].Rows.Count];
 				int i = 0;
@@ -363,8 +364,9 @@ namespace CyneZo
 		{
 			System.Data.DataSet ds = ExecuteQuery(sSQL);
 			// The delimiter is passed as the row delimiter with no column delimiter, so only the
-			// first column makes sense, and the result ends with a trailing delimiter.
-			return VNDataSet.ToCSV(ds.Tables[0], false, sValDelimiter, "", sValWrapChar);
+			// first column makes sense, and the result ends with a trailing delimiter. A failed
+			// query gives "".
+			return ds.Tables.Count > 0 ? VNDataSet.ToCSV(ds.Tables[0], false, sValDelimiter, "", sValWrapChar) : "";
 		}
 
 		public int[] Execute_GetIDs(SQLStatement sql)
@@ -400,8 +402,8 @@ namespace CyneZo
 		{
 			System.Data.DataSet ds = ExecuteQuery(sql);
 			int[] retVal = null;
-			// Returns null for no rows; null cells go through IfNullL.
-			if (ds.Tables[0].Rows.Count > 0)
+			// Returns null for no rows or a failed query; null cells go through IfNullL.
+			if (ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)
 			{
 				retVal = new int[ds.Tables[0].Rows.Count];
 				int i = 0;
@@ -596,7 +598,7 @@ namespace CyneZo
 				// GlobalVariables; a later registry change is not seen.
 				if (GlobalVariables.Exists(TIMEOUTCOMMAND) == false)
 				{
-					RegistryKey oKeyLocal_MachineServer = Registry.LocalMachine.OpenSubKey(SERVER_REGISTRYKEY, false);
+					using RegistryKey oKeyLocal_MachineServer = Registry.LocalMachine.OpenSubKey(SERVER_REGISTRYKEY, false);
 					if (oKeyLocal_MachineServer != null)
 					{
 						var value = oKeyLocal_MachineServer.GetValue(TIMEOUTCOMMAND);

@@ -143,9 +143,10 @@ namespace CyneZo
         /// <param name="comparisonResults"></param>
         public void CompareAndRemoveUnchanged(string fileToCompareTo, List<string> rowIDsToCompare, string uniqueField, string[] excludeColumns, out TableComparisonResults comparisonResults)
         {
-            // A missing file or an unreadable DataSet leaves the result empty, with IDsNotFound
-            // empty too, so SearchRowsInFiles stops at that file as if every row had been found.
+            // A missing file or an unreadable DataSet finds none of the rows, so SearchRowsInFiles
+            // goes on to the next file with all of them.
             comparisonResults = new TableComparisonResults();
+            comparisonResults.IDsNotFound.AddRange(rowIDsToCompare);
 
             MqEventLog.LogInformation("VNDataTable.CompareAndRemoveUnchanged File, Checking in the data of file:" + fileToCompareTo);
             if (!string.IsNullOrEmpty(fileToCompareTo) && System.IO.File.Exists(fileToCompareTo))
@@ -363,21 +364,20 @@ namespace CyneZo
                 List<Dictionary<string, object>> outputRows = new List<Dictionary<string, object>>();
                 Dictionary<string, object> row;
 
-                // i is checked before it is incremented, so maxRows = 2 yields three rows. A
-                // negative maxRows still yields one row.
+                // At most maxRows rows; a zero or negative maxRows yields none.
                 int i = 0;
                 foreach (DataRow dr in Table.Rows)
                 {
+                    if (i >= maxRows)
+                    {
+                        break;
+                    }
                     row = new Dictionary<string, object>();
                     foreach (DataColumn col in Table.Columns)
                     {
                         row.Add(col.ColumnName, dr[col]);
                     }
                     outputRows.Add(row);
-                    if( i >= maxRows)
-                    {
-                        break;
-                    }
                     i++;
                 }
                 output = outputRows;

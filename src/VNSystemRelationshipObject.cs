@@ -52,9 +52,9 @@ namespace CyneZo
                 // IfNullL turns a null result into a number, and the row counts as found only when
                 // that number equals fkValue1. This works because the selected column is fkField1
                 // itself.
-                var obj = MqCenUtils.IfNullL(ds.ExecuteScalar(sql));
+                var obj = ds.ExecuteScalar(sql);
                 //If there, then it must only set the values once...
-                if (obj == fkValue1)
+                if (obj != null && MqCenUtils.IfNullL(obj) == fkValue1)
                 {
                     exists = true;
                 }
@@ -117,9 +117,9 @@ namespace CyneZo
                 sql.AddEqualCondition(fkField2, fkValue2);
                 sql.AddEqualCondition(fkField3, fkValue3);
                 sql.AddEqualCondition(fkField4, fkValue4);
-                var obj = MqCenUtils.IfNullL(ds.ExecuteScalar(sql));
+                var obj = ds.ExecuteScalar(sql);
                 //If there, then it must only set the values once...
-                if (obj == fkValue1)
+                if (obj != null && MqCenUtils.IfNullL(obj) == fkValue1)
                 {
                     exists = true;
                 }
@@ -220,9 +220,9 @@ namespace CyneZo
                 sql.AddEqualCondition(fkField2, fkValue2);
                 sql.AddEqualCondition(fkField3, fkValue3);
                 sql.AddCondition_IsNull(fkField4ISNULL);
-                var obj = MqCenUtils.IfNullL(ds.ExecuteScalar(sql));
+                var obj = ds.ExecuteScalar(sql);
                 //If there, then it must only set the values once...
-                if (obj == fkValue1)
+                if (obj != null && MqCenUtils.IfNullL(obj) == fkValue1)
                 {
                     exists = true;
                 }
@@ -234,9 +234,6 @@ namespace CyneZo
             return exists;
         }
 
-        /// <summary>
-        /// If fkValue1 is 0, a missing row may turn into 0 through IfNullL and look like a match.
-        /// </summary>
         public static bool ExistsInDB(string table, string fkField1, int fkValue1, VNDataStore ds)
         {
             bool exists = false;
@@ -245,9 +242,9 @@ namespace CyneZo
                 SQLStatementBuilder sql = new SQLStatementBuilder();
                 sql.Select(fkField1, table);
                 sql.AddEqualCondition(fkField1, fkValue1);
-                var obj = MqCenUtils.IfNullL(ds.ExecuteScalar(sql));
+                var obj = ds.ExecuteScalar(sql);
                 //If there, then it must only set the values once...
-                if (obj == fkValue1)
+                if (obj != null && MqCenUtils.IfNullL(obj) == fkValue1)
                 {
                     exists = true;
                 }
@@ -269,9 +266,9 @@ namespace CyneZo
                 sql.AddEqualCondition(fkField1, fkValue1);
                 sql.AddEqualCondition(fkField2, fkValue2);
                 sql.AddEqualCondition(fkField3, fkValue3);
-                var obj = MqCenUtils.IfNullL(ds.ExecuteScalar(sql));
+                var obj = ds.ExecuteScalar(sql);
                 //If there, then it must only set the values once...
-                if (obj == fkValue1)
+                if (obj != null && MqCenUtils.IfNullL(obj) == fkValue1)
                 {
                     exists = true;
                 }
@@ -293,9 +290,9 @@ namespace CyneZo
                 sql.AddEqualCondition(fkField1, fkValue1);
                 sql.AddEqualCondition(fkField2, fkValue2);
                 sql.AddEqualCondition(fkField3, fkValue3);
-                var obj = MqCenUtils.IfNullL(ds.ExecuteScalar(sql));
+                var obj = ds.ExecuteScalar(sql);
                 //If there, then it must only set the values once...
-                if (obj == fkValue1)
+                if (obj != null && MqCenUtils.IfNullL(obj) == fkValue1)
                 {
                     exists = true;
                 }

@@ -138,6 +138,13 @@ namespace CyneZo.Tests
             Assert.Contains("tblMissing", _ds.LastErrorMessage);
             Assert.Equal(0, _ds.ExecuteNonQuery("DELETE FROM [tblMissing]"));
             Assert.Null(_ds.ExecuteQuery_GetRows(new SQLStatementBuilder()));
+            Assert.Empty(new VNDataRowCollection(null));
+
+            var bad = new SQLStatementBuilder();
+            bad.Select("nope", "tblItems");
+            Assert.Null(_ds.ExecuteScalarList(bad));
+            Assert.Equal("", _ds.ExecuteScalarList(bad.ToString(), ";", "'"));
+            Assert.Null(_ds.Execute_GetIDs(bad));
         }
     }
 }

@@ -45,7 +45,7 @@ namespace CyneZo.Tests
         [Fact]
         public void RunsEachDataInsertOnItsOwnAndLeavesExistingDatabasesAlone()
         {
-            Assert.True(new VNDBScripter().CreateDBsFromFolder(_scripts, _server.Folder));
+            Assert.False(new VNDBScripter().CreateDBsFromFolder(_scripts, _server.Folder));
             VNDataStore second = Open("Second");
             Assert.Equal(new[] { 1, 3 }, second.Execute_GetIDs("SELECT [nID] FROM [tblA] ORDER BY [nID]"));
             Assert.Equal("it's", second.ExecuteScalar("SELECT [tName] FROM [tblA] WHERE [nID] = 3"));
@@ -73,6 +73,25 @@ namespace CyneZo.Tests
             Assert.Equal(new[] { "tblBins", "tblParts" }, db.DataTables().OrderBy(t => t));
             Assert.Equal(new[] { 1, 2 }, db.Execute_GetIDs("SELECT [nID] FROM [tblParts] WHERE [tName] IN ('gear', 'axle') ORDER BY [nID]"));
             Assert.True(db.GetTable("tblParts").GetTableIndexes(new List<string> { "nID" }).Single() is { Name: "PK_tblParts", IsPrimary: true });
+        }
+
+        [Fact]
+        public void ASchemaFileThatFailsKeepsTheDataOut()
+        {
+            // The bad file is first in one folder and last in the other, whatever order the files are listed in.
+            foreach (string name in new[] { "Third", "Fourth" })
+            {
+                string folder = Path.Combine(_server.Folder, "failing", name);
+                Directory.CreateDirectory(Path.Combine(folder, "Schema"));
+                Directory.CreateDirectory(Path.Combine(folder, "Data"));
+                File.WriteAllText(Path.Combine(folder, "DBInfo.ini"), "[DBInfo]\nName=" + name + "\n");
+                File.WriteAllText(Path.Combine(folder, "Schema", name == "Third" ? "a.sql" : "b.sql"), "CREATE TABLE [dbo].[tblBad] ([nID] [nope] NOT NULL,");
+                File.WriteAllText(Path.Combine(folder, "Schema", name == "Third" ? "b.sql" : "a.sql"), "CREATE TABLE [dbo].[tblB] ([nID] [int] NOT NULL)");
+                File.WriteAllText(Path.Combine(folder, "Data", "b.sql"), "INSERT [dbo].[tblB] ([nID]) VALUES (1)\r\n");
+            }
+            Assert.False(new VNDBScripter().CreateDBsFromFolder(Path.Combine(_server.Folder, "failing"), _server.Folder));
+            Assert.Equal(0, Open("Third").ExecuteScalar("SELECT COUNT(*) FROM [tblB]"));
+            Assert.Equal(0, Open("Fourth").ExecuteScalar("SELECT COUNT(*) FROM [tblB]"));
         }
 
         [Fact]

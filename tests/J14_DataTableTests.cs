@@ -55,13 +55,22 @@ namespace CyneZo.Tests
             Assert.Null(table.GetRow("ID", "7"));
 
             var json = (List<Dictionary<string, object>>)table.ToJSON(1);
-            Assert.Equal(2, json.Count);
+            Assert.Single(json);
             Assert.Equal(" Ann ", json[0]["Name"]);
             Assert.Null(new VNDataTable(null).ToJSON(5));
 
             VNDataTable.TrimAllValues(table.Table);
             Assert.Equal("Ann", table.Table.Rows[0]["Name"]);
             Assert.Equal(DBNull.Value, table.Table.Rows[1]["Checked"]);
+
+            DataTable typed = new DataTable();
+            typed.Columns.Add("d", typeof(DateTime));
+            typed.Columns.Add("k", typeof(string));
+            typed.Columns.Add("s", typeof(string));
+            typed.Rows.Add(new DateTime(2021, 5, 6, 7, 8, 9, 123), " key ", " x ");
+            typed.Columns["k"].ReadOnly = true;
+            VNDataRow.TrimAllValues(typed.Rows[0]);
+            Assert.Equal((new DateTime(2021, 5, 6, 7, 8, 9, 123), " key ", "x"), ((DateTime)typed.Rows[0]["d"], typed.Rows[0]["k"], typed.Rows[0]["s"]));
         }
 
         [Fact]

@@ -47,7 +47,7 @@ namespace CyneZo.Tests
 
             current.CompareAndRemoveUnchanged(Path.Combine(_folder, "none.xml"), new List<string> { "2" }, "ID", null, out results);
             Assert.Equal(2, current.Table.Rows.Count);
-            Assert.Empty(results.IDsNotFound);
+            Assert.Equal(new List<string> { "2" }, results.IDsNotFound);
         }
 
         [Fact]
@@ -96,7 +96,7 @@ namespace CyneZo.Tests
             string oldest = Save(People(new object[] { "3", "Cy", "" }, new object[] { "7", "Old", "" }), "oldest.xml");
             current = new VNDataTable(People(new object[] { "1", "Ann", "" }, new object[] { "2", "Bob", "" }, new object[] { "3", "Cy", "" }, new object[] { "6", "Di", "" }, new object[] { "7", "Ed", "" }));
             results = new TableComparisonResults();
-            current.SearchRowsInFiles(new[] { newest, oldest }, new List<string> { "1", "2", "3", "6", "7" }, "ID", null, ref results);
+            current.SearchRowsInFiles(new[] { Path.Combine(_folder, "none.xml"), newest, oldest }, new List<string> { "1", "2", "3", "6", "7" }, "ID", null, ref results);
             Assert.Equal(2, results.ChangedCount);
             Assert.Equal(new List<string> { "6" }, results.IDsNotFound);
             Assert.Equal(new[] { "2", "6", "7" }, current.Table.Rows.Cast<DataRow>().Select(r => (string)r["ID"]));
