@@ -164,9 +164,11 @@ namespace CyneZo
                     if (FieldExists(fieldName))
                     {
                         string sql = "ALTER TABLE [" + SqlName(_tableName) + "] DROP COLUMN [" + SqlName(fieldName) + "] ";                        
+                        // A column that an index covers is not dropped, and that is no success.
+                        _ds.LastErrorMessage = "";
                         _ds.ExecuteScalar(sql);
                         MqEventLog.LogInformation("DBTable.DeleteField, Field: [" + fieldName + "] deleted with: " + sql);
-                        rc = true;
+                        rc = _ds.LastErrorMessage == "";
                     }
                     else rc = true;
                 }
@@ -205,20 +207,10 @@ namespace CyneZo
                         }
                         AddField("AlterTempField", dataType, dataSize);
                         var sql = "UPDATE [" + SqlName(_tableName) + "] SET [AlterTempField]=[" + SqlName(fieldName) + "]";
-                        // Values that do not convert to the new type make this update fail. The
-                        // original column is then kept: the temporary column is dropped and the
-                        // indexes are rebuilt.
+                        // Values that do not convert to the new type make this update fail.
                         _ds.LastErrorMessage = "";
                         _ds.ExecuteScalar(sql);
-                        if (_ds.LastErrorMessage != "")
-                        {
-                            DeleteField("AlterTempField");
-                            foreach (FieldIndexInfo index in indexes)
-                            {
-                                CreateIndex(index);
-                            }
-                        }
-                        else if (DeleteField(fieldName))
+                        if (_ds.LastErrorMessage == "" && DeleteField(fieldName))
                         {
                             // The return value reflects only the rename; it does not reflect the
                             // index rebuild.
@@ -228,6 +220,16 @@ namespace CyneZo
                                 CreateIndex(index);
                             }
 
+                        }
+                        else
+                        {
+                            // A failed copy or drop keeps the original column: the temporary
+                            // column goes and the indexes are rebuilt.
+                            DeleteField("AlterTempField");
+                            foreach (FieldIndexInfo index in indexes)
+                            {
+                                CreateIndex(index);
+                            }
                         }
                     }
                 }

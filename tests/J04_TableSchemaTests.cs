@@ -73,6 +73,8 @@ namespace CyneZo.Tests
             Assert.True(_people.DeleteField("tNew"));
             Assert.False(_people.FieldExists("tNew"));
             Assert.True(_people.DeleteField("tNew"));
+            Assert.False(_people.DeleteField("tName"));
+            Assert.True(_people.FieldExists("tName"));
         }
 
         [Fact]

@@ -98,9 +98,17 @@ namespace System.Data.OleDb
                     SqliteTableDef.Bracket(SqliteTableDef.Unquote(target.Substring(dot + 1))) + " TO " + SqliteTableDef.Bracket(literalValue(int.Parse(m2.Groups[2].Value)));
                 return SchemaChange(sql);
             }
-            if (Regex.IsMatch(s, @"^ALTER\s+TABLE\s+" + IDENT + @"\s+DROP\s+COLUMN\b", IC))
+            if ((m2 = Regex.Match(s, @"^ALTER\s+TABLE\s+" + IDENT + @"\s+DROP\s+COLUMN\s+" + IDENT, IC)).Success)
             {
-                return SchemaChange(unmask(s));
+                string table = SqliteTableDef.Unquote(m2.Groups[1].Value), column = SqliteTableDef.Unquote(m2.Groups[2].Value);
+                Statement drop = SchemaChange(unmask(s));
+                return new Statement { Native = conn =>
+                {
+                    // As on SQL Server, a column that an index or key covers is not dropped.
+                    List<object[]> indexes = SqliteTableDef.Rows(conn.Sqlite, "SELECT il.name FROM pragma_index_list($p0) AS il, pragma_index_info(il.name) AS ii WHERE ii.name = $p1 COLLATE NOCASE", table, column);
+                    if (indexes.Count > 0) throw new InvalidOperationException("The index '" + indexes[0][0] + "' is dependent on column '" + column + "'. ALTER TABLE DROP COLUMN " + column + " failed because one or more objects access this column.");
+                    drop.Native(conn);
+                } };
             }
             if ((m2 = Regex.Match(s, @"^DROP\s+INDEX\s+" + IDENT + @"\s*\.\s*" + IDENT + @"\s*$", IC)).Success)
             {
