@@ -64,6 +64,16 @@ namespace CyneZo
         }
 
         /// <summary>
+        /// Runs a statement and tells whether it ran without an error, since the store only logs them.
+        /// </summary>
+        private bool ExecuteSucceeded(string sql)
+        {
+            _ds.LastErrorMessage = "";
+            _ds.ExecuteScalar(sql);
+            return _ds.LastErrorMessage == "";
+        }
+
+        /// <summary>
         /// Checks if the field exists in the table
         /// </summary>
         /// <param name="fieldName">the field of the table</param>
@@ -165,10 +175,8 @@ namespace CyneZo
                     {
                         string sql = "ALTER TABLE [" + SqlName(_tableName) + "] DROP COLUMN [" + SqlName(fieldName) + "] ";                        
                         // A column that an index covers is not dropped, and that is no success.
-                        _ds.LastErrorMessage = "";
-                        _ds.ExecuteScalar(sql);
+                        rc = ExecuteSucceeded(sql);
                         MqEventLog.LogInformation("DBTable.DeleteField, Field: [" + fieldName + "] deleted with: " + sql);
-                        rc = _ds.LastErrorMessage == "";
                     }
                     else rc = true;
                 }
@@ -208,9 +216,7 @@ namespace CyneZo
                         AddField("AlterTempField", dataType, dataSize);
                         var sql = "UPDATE [" + SqlName(_tableName) + "] SET [AlterTempField]=[" + SqlName(fieldName) + "]";
                         // Values that do not convert to the new type make this update fail.
-                        _ds.LastErrorMessage = "";
-                        _ds.ExecuteScalar(sql);
-                        if (_ds.LastErrorMessage == "" && DeleteField(fieldName))
+                        if (ExecuteSucceeded(sql) && DeleteField(fieldName))
                         {
                             // The return value reflects only the rename; it does not reflect the
                             // index rebuild.
