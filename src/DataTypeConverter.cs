@@ -19,8 +19,8 @@ namespace CyneZo
                     name = "INT";
                     break;
                 case DataType.Number:
-                    // A size of 7 selects DECIMAL(14,4); any other size gives INT.
-                    if (size == 7) 
+                    // A Double size (7) selects DECIMAL(14,4); any other size gives INT.
+                    if (size == (int)Field.DataSizeEnum.Double) 
                         name = "DECIMAL(14,4)";
                     else
                         name = "INT";

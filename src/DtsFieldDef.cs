@@ -328,7 +328,7 @@ namespace CyneZo
         _dataType = value;
         if (_dataType == DataType.SingleChoice)
         {
-          _dataSize = 3;
+          _dataSize = (int)Field.DataSizeEnum.Integer;
         }
       }
     }

@@ -91,9 +91,9 @@ namespace CyneZo
 
         public int ConvertToChoiceIDIfNeeded(string value)
         {
-            // -5555 is returned for a non-SingleChoice field, and when the ID lookup fails. A
+            // ID_NotFound is returned for a non-SingleChoice field, and when the ID lookup fails. A
             // numeric string returns its own number without checking that it is a valid choice ID.
-            int id = -5555;
+            int id = DBTable.ID_NotFound;
             try
             {
                 if (this.DataType == DataType.SingleChoice && !int.TryParse(value, out id))
@@ -104,7 +104,7 @@ namespace CyneZo
             catch (Exception exp)
             {
                 MqEventLog.LogError(exp);
-                id = -5555;
+                id = DBTable.ID_NotFound;
             }
             return id;
         }

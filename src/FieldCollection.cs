@@ -45,9 +45,9 @@ namespace CyneZo
             {
                 //Load the fields in
                 string s = "SELECT * FROM [" + (srcTable ?? "").Replace("]", "]]") + "]";
-                // Data store 64 is the one whose database holds the field settings, and its name
-                // is also used to build _source for the log messages.
-                VNDataStore ds = _dsColl.Get(64);
+                // The cenDef data store is the one whose database holds the field settings, and its
+                // name is also used to build _source for the log messages.
+                VNDataStore ds = _dsColl.Get(VNDataStore.DataStoreType.cenDef);
                 _source = ds.DatabaseName + " >> " + srcTable;
                 DataSet dsFields = ds.ExecuteQuery(s);
                 using (DataTable tblFields = dsFields.Tables[0])
@@ -266,7 +266,7 @@ namespace CyneZo
             SQLStatementBuilder sql = new SQLStatementBuilder();
             // The table argument has one bracket opened and one closed, so it looks like the
             // builder wraps it as [db].dbo.[tblDtsFields].
-            sql.Select("nID", _dsColl.Get(64).DatabaseName + "].dbo.[tblDtsFields");
+            sql.Select("nID", _dsColl.Get(VNDataStore.DataStoreType.cenDef).DatabaseName + "].dbo.[tblDtsFields");
             sql.AddEqualCondition("nDestinationTabID", tabID);
             return sql;
         }
@@ -334,11 +334,11 @@ namespace CyneZo
             return ret;
         }
         /// <summary>
-        /// Returns -5555 if the field or choice table can't be found, or if the lookup throws.
+        /// Returns ChoiceTable.ID_NotFound if the field or choice table can't be found, or if the lookup throws.
         /// </summary>
         public int ConvertToChoiceID(DeclaredDtsField dtsFld, string choiceName)
         {
-            int ret = -5555;
+            int ret = ChoiceTable.ID_NotFound;
             try
             {
                 ChoiceTable ct = null;

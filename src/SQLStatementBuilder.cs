@@ -916,11 +916,11 @@ namespace CyneZo
             string boolValAsString = "";
             if (value == true)
             {
-                boolValAsString = 1.ToString();
+                boolValAsString = ((int)SQLBoolean.BooleanInt.True).ToString();
             }
             else
             {
-                boolValAsString = 0.ToString();
+                boolValAsString = ((int)SQLBoolean.BooleanInt.False).ToString();
             }
             AddInsertField_Common(field, boolValAsString);
         }

@@ -122,7 +122,7 @@ namespace CyneZo
 				info.DSType = VNDataRow.GetL(rowDSInfo, FIELD_DS_TYPE);
 				info.Provider = VNDataRow.GetL(rowDSInfo, FIELD_PROVIDER_TYPE);
 				// Parse out the username/password from the security access field
-				String[] SecurityLoginComp = VNDataRow.Get(rowDSInfo, FIELD_SECURITY_ACCESS).Split(':');
+				String[] SecurityLoginComp = VNDataRow.Get(rowDSInfo, FIELD_SECURITY_ACCESS).Split(SECURITY_ACCESS_SEPARATOR);
 				info.Username = SecurityLoginComp[0];
 				info.Password = "";
 				if (SecurityLoginComp.Length > 1)
@@ -376,9 +376,9 @@ namespace CyneZo
 
 		public int Execute_GetID(SQLStatement sql)
 		{
-			// -5555 marks "no value"; it is also returned when the query fails, since
+			// ID_NotFound marks "no value"; it is also returned when the query fails, since
 			// ExecuteScalar returns null then.
-			int retVal = -5555;
+			int retVal = DBTable.ID_NotFound;
 			try
 			{
 				var val = ExecuteScalar(sql);

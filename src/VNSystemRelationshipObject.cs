@@ -67,13 +67,13 @@ namespace CyneZo
         }
 
         /// <summary>
-        /// The value in getValueOfField comes back through valueOfField. It stays -5555 when no row
+        /// The value in getValueOfField comes back through valueOfField. It stays DBTable.ID_NotFound when no row
         /// is found, when no field name is given, or when the query fails.
         /// </summary>
         public static bool ExistsInDB(string table, string fkField1, int fkValue1, string fkField2, int fkValue2, string fkField3, int fkValue3, VNDataStore ds, string getValueOfField, out int valueOfField)
         {
             bool exists = false;
-            valueOfField = -5555;
+            valueOfField = DBTable.ID_NotFound;
             try
             {
                 SQLStatementBuilder sql = new SQLStatementBuilder();
@@ -134,7 +134,7 @@ namespace CyneZo
         public static bool ExistsInDB(string table, string fkField1, int fkValue1, string fkField2, int fkValue2, string fkField3, string fkValue3, string fkField4, int fkValue4, VNDataStore ds, string getValueOfField, out int valueOfField)
         {
             bool exists = false;
-            valueOfField = -5555;
+            valueOfField = DBTable.ID_NotFound;
             try
             {
                 SQLStatementBuilder sql = new SQLStatementBuilder();
@@ -171,7 +171,7 @@ namespace CyneZo
         public static bool ExistsInDB(string table, string fkField1, int fkValue1, string fkField2, int fkValue2, string fkField3, string fkValue3, string fkField4, int fkValue4, string fkField5, string fkValue5, VNDataStore ds, string getValueOfField, out int valueOfField)
         {
             bool exists = false;
-            valueOfField = -5555;
+            valueOfField = DBTable.ID_NotFound;
             try
             {
                 SQLStatementBuilder sql = new SQLStatementBuilder();
