@@ -33,7 +33,7 @@ namespace CyneZo
                 {
                     if (_dsColl != null)
                     {
-                        _choicesDS = _dsColl.Get((int)DSType);
+                        _choicesDS = _dsColl.Get(DSType);
                     }
                     else
                     {
@@ -298,7 +298,7 @@ namespace CyneZo
 
                 // Rebinds the data store to the new DSType. When _dsColl is null this throws and
                 // the error is logged, but all the properties above are already set.
-                _choicesDS = this._dsColl.Get((int)this.DSType);
+                _choicesDS = this._dsColl.Get(this.DSType);
             }
             catch (Exception x)
             {
@@ -1218,7 +1218,7 @@ namespace CyneZo
             {
                 // The registration is looked up in the store for this list's own DSType, not in a
                 // separate definition store.
-                VNDataStore defDataStore = _dsColl.Get((int)this.DSType); 
+                VNDataStore defDataStore = _dsColl.Get(this.DSType); 
                 DBTable tbl = new DBTable(defDataStore, TBL_DTS_FIELD_VALUE_TABLES);
                 //Moved this into build SQL, just in case though checking whether the table exists
                 if (!tbl.Exists())

@@ -25,12 +25,11 @@ namespace CyneZo
         /// </summary>
         public bool Load(VNDataRow dr)
         {
-            bool rec = false;
             this.ID = dr.GetL(FLD_ID);
             this.Name = dr.Get(FLD_NAME);
             this.CustomID = dr.GetL(FLD_CUSTOM_ID);
             this.DependentValue = dr.GetL(FLD_DEPENDENT_ID);
-            return rec;
+            return false;
         }
         /// <summary>
         /// Builds an UPDATE from only the non-zero, non-empty members of newChoice, so zero or an

@@ -45,7 +45,7 @@ namespace CyneZo
             _dataAccessChoiceTable = null;
             try
             {
-                VNDataStore meddleDS = dataStores.Get((int)this.ChoiceTable_DSType);
+                VNDataStore meddleDS = dataStores.Get(this.ChoiceTable_DSType);
 
                 _dataAccessChoiceTable = new DataAccessChoiceTable(meddleDS, this.ChoiceTable);
                 _dataAccessChoiceTable.WhereConditions = this.ChoiceTable_Where;

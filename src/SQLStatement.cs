@@ -43,7 +43,7 @@ namespace CyneZo
                 _select = value;
                 // The keyword check is case-sensitive here, unlike Where. A lowercase "select ..."
                 // gets a second SELECT added. A null Select stays null.
-                if (_select != null && !_select.Trim().StartsWith("SELECT ".Trim()))
+                if (_select != null && !_select.Trim().StartsWith("SELECT"))
                 {
                     _select = "SELECT " + _select;
                 }
@@ -58,7 +58,7 @@ namespace CyneZo
             set
             {
                 _from = value;
-                if (_from != null && !_from.Trim().StartsWith(" FROM ".Trim()))
+                if (_from != null && !_from.Trim().StartsWith("FROM"))
                 {
                     _from = " FROM " + _from;
                 }
@@ -87,7 +87,7 @@ namespace CyneZo
                 if(!string.IsNullOrWhiteSpace(value))
                 {
                     _where = value;
-                    if (!_where.Trim().StartsWith(" WHERE ".Trim(), StringComparison.OrdinalIgnoreCase))
+                    if (!_where.Trim().StartsWith("WHERE", StringComparison.OrdinalIgnoreCase))
                     {
                         _where = " WHERE " + _where;
                     }
@@ -130,7 +130,7 @@ namespace CyneZo
                 _orderBy = value;
                 if (!string.IsNullOrWhiteSpace(value))
                 {
-                    if (!_orderBy.Trim().StartsWith(" ORDER BY ".Trim()))
+                    if (!_orderBy.Trim().StartsWith("ORDER BY"))
                     {
                         _orderBy = " ORDER BY " + _orderBy;
                     }
@@ -151,7 +151,7 @@ namespace CyneZo
                 if (!string.IsNullOrWhiteSpace(value))
                 {
                     _groupBy = value;
-                    if (!_groupBy.Trim().StartsWith(" GROUP BY ".Trim()))
+                    if (!_groupBy.Trim().StartsWith("GROUP BY"))
                     {
                         _groupBy = " GROUP BY " + _groupBy;
                     }
@@ -166,7 +166,7 @@ namespace CyneZo
                 if (!string.IsNullOrWhiteSpace(value))
                 {
                     _having = value;
-                    if (!_having.Trim().StartsWith("HAVING ".Trim()))
+                    if (!_having.Trim().StartsWith("HAVING"))
                     {
                         _having = "HAVING " + _having;
                     }
@@ -185,7 +185,7 @@ namespace CyneZo
                 if (!string.IsNullOrWhiteSpace(value))
                 {
                     _union = value;
-                    if (!_union.Trim().StartsWith(" UNION ".Trim()))
+                    if (!_union.Trim().StartsWith("UNION"))
                     {
                         _union = " UNION " + _union;
                     }
@@ -305,7 +305,7 @@ namespace CyneZo
         {
             // Every "SELECT" in the text is replaced, including any inside subqueries in the
             // select list.
-            Select = _select.Replace("SELECT ".Trim(), "SELECT  TOP " + n);
+            Select = _select.Replace("SELECT", "SELECT  TOP " + n);
         }
 
         public override string ToString()

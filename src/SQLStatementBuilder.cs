@@ -137,8 +137,7 @@ namespace CyneZo
                 foreach (string field in fields)
                 {
                     i++;
-                    string modField = field;
-                    modField = BracketColumn(field); // make sure field name is in brackets
+                    string modField = BracketColumn(field); // make sure field name is in brackets
                     if (i == count)
                     {
                         sb.Append(modField);
@@ -175,11 +174,11 @@ namespace CyneZo
             if (!String.IsNullOrWhiteSpace(column))
             {
                 retVal = column;
-                if (column.IndexOf(@" AS ") < 0 && column.IndexOf("COUNT(*) ".Trim()) < 0)
+                if (column.IndexOf(@" AS ") < 0 && column.IndexOf("COUNT(*)") < 0)
                 {
                     // put brackets around the column, only if it doesn't contain `AS `, because then it is an Alias
                     // and it doesn't `COUNT(*)` which also cannot have brackets
-                   retVal = MqCenUtils.BracketString((column));
+                   retVal = MqCenUtils.BracketString(column);
                 }
             }
             return retVal;

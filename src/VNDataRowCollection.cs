@@ -23,7 +23,7 @@ namespace CyneZo
 			if (_drc != null)
 			{
 				// With no table, _enumerator stays null and MoveNext returns false.
-				_enumerator = (IEnumerator)_drc.GetEnumerator();
+				_enumerator = _drc.GetEnumerator();
 			}
 
 			return this;
@@ -41,9 +41,7 @@ namespace CyneZo
 
 		bool IEnumerator.MoveNext()
 		{
-			bool retVal = false;
-			retVal = _enumerator != null && _enumerator.MoveNext();
-			return retVal;
+			return _enumerator != null && _enumerator.MoveNext();
 		}
 
 		void IEnumerator.Reset()

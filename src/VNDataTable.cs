@@ -30,7 +30,7 @@ namespace CyneZo
             // several rows match, only the first is returned, and null is returned when none
             // match.
             DataRow[] rows = Table.Select(MqCenUtils.BracketString(uniqueField) + "=" + MqUtilsNET.VNString.SurroundSingleQuote(uniqueValue));
-            if (rows != null && rows.Count<DataRow>() > 0)
+            if (rows != null && rows.Count() > 0)
             {
                 curRow = rows[0];
             }
