@@ -45,9 +45,9 @@ namespace CyneZo
             _dataAccessChoiceTable = null;
             try
             {
-                VNDataStore meddleDS = dataStores.Get(this.ChoiceTable_DSType);
+                VNDataStore choiceDS = dataStores.Get(this.ChoiceTable_DSType);
 
-                _dataAccessChoiceTable = new DataAccessChoiceTable(meddleDS, this.ChoiceTable);
+                _dataAccessChoiceTable = new DataAccessChoiceTable(choiceDS, this.ChoiceTable);
                 _dataAccessChoiceTable.WhereConditions = this.ChoiceTable_Where;
             }
             catch (Exception exp)

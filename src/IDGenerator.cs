@@ -199,14 +199,14 @@ namespace CyneZo
 
       try
       {
-        DBTable tblEvents = dsDef.GetTable(tableName);
+        DBTable tblNew = dsDef.GetTable(tableName);
         DBTable tblNextID = dsDef.GetTable(TBL_NEXT_ID);
         SQLStatementBuilder sqlWhere = new SQLStatementBuilder();
         sqlWhere.AddEqualCondition(FLD_NEXT_ID_NAME, tableName);
         //If the record for the given table already exists , ignore
         if (!tblNextID.RecordExists(sqlWhere))
         {
-          int maxId = tblEvents.GetMax(FLD_NEXT_ID_ID);
+          int maxId = tblNew.GetMax(FLD_NEXT_ID_ID);
           int next_id = 0;
 
           if (maxId < 10000)

@@ -1321,11 +1321,11 @@ namespace CyneZo
         {
             //	(Tag LIKE 'doc' OR Tag LIKE 'doc;%' OR Tag LIKE '%;doc;%' OR Tag LIKE '%;doc')
             string delim = MC_VALUE_DELIMITER.ToString();
-            string and = " Like ";
+            string like = " Like ";
             field = BracketColumn(field);
             string literalValue = (value ?? "").Replace("'", "''");
-            return " (" + field + and + VNString.SurroundSingleQuote(value) + " OR " + field + and + " '" + literalValue + delim + "%'"
-                + " OR " + field + and + " '%" + delim + literalValue + delim + "%' OR " + field + and + " '%" + delim + literalValue + "') ";
+            return " (" + field + like + VNString.SurroundSingleQuote(value) + " OR " + field + like + " '" + literalValue + delim + "%'"
+                + " OR " + field + like + " '%" + delim + literalValue + delim + "%' OR " + field + like + " '%" + delim + literalValue + "') ";
         }
 
     }

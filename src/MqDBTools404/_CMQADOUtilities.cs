@@ -2,9 +2,6 @@ using System.Runtime.InteropServices;
 
 namespace MqDBTools404
 {
-    using System.Runtime.InteropServices;
-    
-    
     /// <summary>
     /// A COM import of the ADO utilities interface. The DispIds and the order of the methods have
     /// to match the COM type, so they must not be changed or reordered.
